@@ -49,7 +49,7 @@ namespace DmsDiagnostic
         public static string CommsState;
         public static string CommeError;
         
-        public static void postMessage(string message, int verbose_level, bool start_of_test = false)
+        public static void postMessage(string message, int verbose_level = 1, bool start_of_test = false)
         {
             if (MessageQueue.Count > 50) return;
 
