@@ -83,7 +83,7 @@ namespace DmsDiagnostic
                         num_rows++;
                         if (num_rows == Globals.NumDmeRowsPerMinute * 15) 
                         {
-                            estimated_num_dmesamples = (int)((filesize - header_bytes) / row_bytes) * num_rows;
+                            estimated_num_dmesamples = (filesize - header_bytes) * num_rows / row_bytes;
                             estimated_memory_MB = (estimated_num_dmesamples * sizeof(float) * 22) / (1024 * 1024);
                             Globals.postMessage("Estimated number of data rows: " + estimated_num_dmesamples.ToString("#,000"), 2);
                             Globals.postMessage("Estimated memory required: " + estimated_memory_MB.ToString("#,000") + " MB", 2);
