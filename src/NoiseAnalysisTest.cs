@@ -182,8 +182,8 @@ namespace DmsDiagnostic
                     int row_idx = 0;
                     int col_idx = 0;
                     int line_idx = 0;
-                    int start_line_idx = 10 * m_NoiseResults.StartTime;
-                    int end_line_idx = 10 * m_NoiseResults.EndTime;
+                    int start_line_idx = 10 * m_NoiseResults.StartTime + 1; // line_idx counts data lines from 1
+                    int end_line_idx = 10 * m_NoiseResults.EndTime + 1;
                     while (!sr.EndOfStream)
                     {
                         try
@@ -195,6 +195,7 @@ namespace DmsDiagnostic
                                 string[] fields = line.Split("\t"[0]);
                                 if (line_idx >= start_line_idx && line_idx <= end_line_idx)
                                 {
+                                    col_idx = 0; // a row that failed part way leaves col_idx behind
                                     for (int i = 5; i < 27; i++)
                                     {
                                         m_RingData[row_idx, col_idx++] = float.Parse(fields[i], ci);
@@ -208,7 +209,6 @@ namespace DmsDiagnostic
                                     {
                                         break; // from while reading data
                                     }
-                                    col_idx = 0;
                                 }
                             }
                             if (row_idx % 250000 == 0)
