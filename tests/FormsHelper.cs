@@ -31,16 +31,20 @@ namespace DmsDiagnostic.Tests
             return folder;
         }
 
-        public static bool WaitFor(Func<bool> done, int timeout_secs)
+        /// <summary>
+        /// Pumps messages until done; drains the message queue too, unless a Form1 is open to
+        /// write the messages to its diagnostics log.
+        /// </summary>
+        public static bool WaitFor(Func<bool> done, int timeout_secs, bool drain = true)
         {
             DateTime end = DateTime.Now.AddSeconds(timeout_secs);
             while (!done() && DateTime.Now < end)
             {
                 Application.DoEvents();
-                DrainMessages();
+                if (drain) DrainMessages();
                 Thread.Sleep(50);
             }
-            DrainMessages();
+            if (drain) DrainMessages();
             return done();
         }
 

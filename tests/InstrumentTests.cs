@@ -1,0 +1,207 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Threading;
+using System.Windows.Forms;
+using DmsDiagnostic.Stubs;
+using Xunit;
+
+namespace DmsDiagnostic.Tests
+{
+    /// <summary>
+    /// The jobs that need the instrument, against the stand-in started in-process on a free
+    /// port. These are slow because of the code's own waits (100 samples take 10 s).
+    /// </summary>
+    public class InstrumentTests : IDisposable
+    {
+        private Dms500Stub m_Stub;
+        private string m_LogFolder;
+        private Form1 m_Form1;
+        private DMS500 m_Dms500;
+        private string m_LogPath;
+
+        private void StartStub(bool engineers_mode = true, float leak = 0)
+        {
+            m_LogFolder = FormsHelper.NewFolder();
+            m_Stub = new Dms500Stub(0, m_LogFolder, engineers_mode, leak, 0);
+            m_Stub.Start();
+            StateRetriever.SaveState(StateRetriever.SettingsPath, new DmsDiagnosticState { ipPort = m_Stub.Port });
+            Globals.PopupParams = new CPopupParams();
+        }
+
+        public void Dispose()
+        {
+            if (m_Form1 != null) m_Form1.Close();
+            if (m_Dms500 != null)
+            {
+                m_Dms500.Disconnect();
+                Globals.PopupMutex.ReleaseMutex();
+            }
+            m_Stub.Stop();
+        }
+
+        #region Through Form1, as the user starts it
+
+        private Form1 StartForm1(bool engineers_mode = true)
+        {
+            StartStub(engineers_mode);
+            m_Form1 = new Form1();
+            m_Form1.Show();
+            return m_Form1;
+        }
+
+        private T Find<T>(string name) where T : Control
+        {
+            return (T)m_Form1.Controls.Find(name, true)[0];
+        }
+
+        private ToolStripItem Button(string name)
+        {
+            return Find<ToolStrip>("toolStrip1").Items[name];
+        }
+
+        private string Status(string row)
+        {
+            return Find<ListView>("lvState").Items.Cast<ListViewItem>().First(item => item.Text == row).SubItems[1].Text;
+        }
+
+        [Fact]
+        public void StartUp_InitialisesWithEngineersMode_ThenManualAndRemoteControlSwitch()
+        {
+            StartForm1();
+
+            Assert.True(FormsHelper.WaitFor(() => Button("tsbManualCtrl").Enabled, 60, false));
+            Assert.True(Find<ListView>("lvTestSelect").Enabled);
+            Assert.True(FormsHelper.WaitFor(() => Status("Serial number") == Dms500Stub.SerialNumber && Status("Control") == "Remote", 5, false));
+
+            Button("tsbManualCtrl").PerformClick();
+            Assert.True(FormsHelper.WaitFor(() => Status("Control") == "Manual", 5, false));
+            Assert.True(Button("tsbRemoteCtrl").Enabled);
+
+            Button("tsbRemoteCtrl").PerformClick();
+            Assert.True(FormsHelper.WaitFor(() => Status("Control") == "Remote", 5, false));
+            Assert.True(Button("tsbManualCtrl").Enabled);
+        }
+
+        [Fact]
+        public void StartUp_WithoutEngineersMode_DropsToManualControl_AndShowsTheSetpointsPopup()
+        {
+            StartForm1(false);
+            CPopupMessage popup = Find<CPopupMessage>("cPopupMessage1");
+
+            Assert.True(FormsHelper.WaitFor(() => popup.Visible, 60, false));
+            Assert.StartsWith("Engineer's Mode is not selected", popup.Controls.Find("lblMessage", true)[0].Text);
+            Assert.True(FormsHelper.WaitFor(() => Status("Control") == "Manual", 5, false));
+
+            ((System.Windows.Forms.Button)popup.Controls.Find("btnButton1", true)[0]).PerformClick();
+            Assert.False(popup.Visible);
+            Assert.True(Button("tsbRemoteCtrl").Enabled);
+        }
+
+        [Fact]
+        public void FirstDilutionAccuracy_RunFromTheList_TurnsGreen_AndLeavesItsDiagBesideTheDme()
+        {
+            StartForm1();
+            ListView tests = Find<ListView>("lvTestSelect");
+            Assert.True(FormsHelper.WaitFor(() => tests.Enabled, 60, false));
+            tests.Items[Constants.TestType_FirstDil_Accuracy].Selected = true;
+            Assert.True(FormsHelper.WaitFor(() => Button("tsbTestStart").Enabled, 20, false));
+
+            Button("tsbTestStart").PerformClick();
+            CPopupMessage popup = Find<CPopupMessage>("cPopupMessage1");
+            Assert.True(FormsHelper.WaitFor(() => popup.Visible, 60, false));
+            ((System.Windows.Forms.Button)popup.Controls.Find("btnButton1", true)[0]).PerformClick();
+            Assert.True(FormsHelper.WaitFor(() => tests.Items[0].ImageIndex != 2, 400, false));
+
+            Assert.Equal(3, tests.Items[0].ImageIndex);
+            Assert.Contains("Sample flow test passed", Find<TextBox>("txtMessages").Text);
+            string diag = Assert.Single(Directory.GetFiles(m_LogFolder, "*.diag"));
+            Assert.True(File.Exists(Path.ChangeExtension(diag, ".dme")));
+        }
+
+        #endregion
+
+        #region Through DMS500 and TestFactory, as Form1 joins them
+
+        private void Connect(bool engineers_mode = true, float leak = 0)
+        {
+            StartStub(engineers_mode, leak);
+            Globals.PopupMutex.WaitOne();
+            m_Dms500 = new DMS500();
+            m_Dms500.Connect("127.0.0.1", m_Stub.Port, false);
+            // Form1 waits 250 ms before it looks: by then the first queries have been answered.
+            Assert.True(FormsHelper.WaitFor(() => m_Dms500.IsConnected && m_Dms500.AkQueryPrimaryDiluter.Datums.Count == 3, 5));
+            // As at start-up: the tests may start once initialisation has completed and the DMS is ready.
+            bool? initialised = null;
+            InitialisationTest initialisation = new InitialisationTest(m_Dms500);
+            initialisation.TestCompleted += success => initialised = success;
+            initialisation.Start();
+            Assert.True(FormsHelper.WaitFor(() => initialised == true && m_Dms500.IsReady, 30));
+        }
+
+        /// <summary>
+        /// Runs the test to its end, answering each popup with button 1 by the steps of
+        /// Form1.PopupMessageClickHandler; stop, when given, is checked first at each turn.
+        /// </summary>
+        private bool? Run(Test test, Func<bool> stop = null)
+        {
+            bool? result = null;
+            test.TestCompleted += success => result = success;
+            test.UpdateLogPath += log_path => m_LogPath = log_path.Trim();
+            test.Start();
+            FormsHelper.WaitFor(() =>
+            {
+                if (stop != null && stop())
+                {
+                    test.Stop();
+                    stop = null;
+                }
+                if (Globals.PopupParams.PopupShow)
+                {
+                    Globals.PopupParams.PopupOkClicked = true;
+                    Globals.PopupParams.PopupShow = false;
+                    Globals.PopupMutex.ReleaseMutex();
+                    Thread.Sleep(250);
+                    Globals.PopupMutex.WaitOne();
+                }
+                return result != null;
+            }, 600);
+            return result;
+        }
+
+        [Theory]
+        [InlineData(0f, true)]
+        [InlineData(0.2f, false)]
+        public void HslLeakTest_PassesOnlyWithinTheLeakTolerance(float leak, bool passes)
+        {
+            Connect(true, leak);
+
+            Assert.Equal(passes, Run(TestFactory.CreateTest(Constants.TestType_HslLeak, m_Dms500)));
+            Assert.True(FormsHelper.Posted(passes ? "HSL leak test passed" : "HSL leak test failed"));
+        }
+
+        [Fact]
+        public void FirstDilutionCalibration_RampsTheFlowUpAndDown_AndPasses()
+        {
+            Connect();
+
+            Assert.Equal(true, Run(TestFactory.CreateTest(Constants.TestType_FirstDil_Calibration, m_Dms500)));
+            Assert.True(FormsHelper.Posted("Leak check passed"));
+            // The ramp's own log reached 10 lpm.
+            float top = File.ReadAllLines(m_LogPath).Skip(1).Max(row => float.Parse(row.Split('\t')[50], System.Globalization.CultureInfo.InvariantCulture));
+            Assert.Equal(10f, top, 1);
+        }
+
+        [Fact]
+        public void StopTest_EndsARunningTestWithFailure()
+        {
+            Connect();
+
+            Assert.Equal(false, Run(TestFactory.CreateTest(Constants.TestType_HslLeak, m_Dms500), () => FormsHelper.Posted("Measuring HSL flow in none mode")));
+            Assert.True(FormsHelper.Posted("Aborting test."));
+            Assert.True(FormsHelper.Posted("Test aborted."));
+        }
+
+        #endregion
+    }
+}
