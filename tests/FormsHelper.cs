@@ -62,6 +62,14 @@ namespace DmsDiagnostic.Tests
         }
 
         /// <summary>
+        /// Answers Form1's popup with its first button, as the user does.
+        /// </summary>
+        public static void ClickButton1(CPopupMessage popup)
+        {
+            ((Button)popup.Controls.Find("btnButton1", true)[0]).PerformClick();
+        }
+
+        /// <summary>
         /// Calls step from a timer, which also runs inside modal loops, until it returns true.
         /// </summary>
         public static System.Windows.Forms.Timer Until(Func<bool> step)

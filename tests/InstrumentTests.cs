@@ -42,12 +42,11 @@ namespace DmsDiagnostic.Tests
 
         #region Through Form1, as the user starts it
 
-        private Form1 StartForm1(bool engineers_mode = true)
+        private void StartForm1(bool engineers_mode = true)
         {
             StartStub(engineers_mode);
             m_Form1 = new Form1();
             m_Form1.Show();
-            return m_Form1;
         }
 
         private T Find<T>(string name) where T : Control
@@ -55,7 +54,7 @@ namespace DmsDiagnostic.Tests
             return (T)m_Form1.Controls.Find(name, true)[0];
         }
 
-        private ToolStripItem Button(string name)
+        private ToolStripItem ToolButton(string name)
         {
             return Find<ToolStrip>("toolStrip1").Items[name];
         }
@@ -70,17 +69,17 @@ namespace DmsDiagnostic.Tests
         {
             StartForm1();
 
-            Assert.True(FormsHelper.WaitFor(() => Button("tsbManualCtrl").Enabled, 60, false));
+            Assert.True(FormsHelper.WaitFor(() => ToolButton("tsbManualCtrl").Enabled, 60, false));
             Assert.True(Find<ListView>("lvTestSelect").Enabled);
             Assert.True(FormsHelper.WaitFor(() => Status("Serial number") == Dms500Stub.SerialNumber && Status("Control") == "Remote", 5, false));
 
-            Button("tsbManualCtrl").PerformClick();
+            ToolButton("tsbManualCtrl").PerformClick();
             Assert.True(FormsHelper.WaitFor(() => Status("Control") == "Manual", 5, false));
-            Assert.True(Button("tsbRemoteCtrl").Enabled);
+            Assert.True(ToolButton("tsbRemoteCtrl").Enabled);
 
-            Button("tsbRemoteCtrl").PerformClick();
+            ToolButton("tsbRemoteCtrl").PerformClick();
             Assert.True(FormsHelper.WaitFor(() => Status("Control") == "Remote", 5, false));
-            Assert.True(Button("tsbManualCtrl").Enabled);
+            Assert.True(ToolButton("tsbManualCtrl").Enabled);
         }
 
         [Fact]
@@ -93,9 +92,9 @@ namespace DmsDiagnostic.Tests
             Assert.StartsWith("Engineer's Mode is not selected", popup.Controls.Find("lblMessage", true)[0].Text);
             Assert.True(FormsHelper.WaitFor(() => Status("Control") == "Manual", 5, false));
 
-            ((System.Windows.Forms.Button)popup.Controls.Find("btnButton1", true)[0]).PerformClick();
+            FormsHelper.ClickButton1(popup);
             Assert.False(popup.Visible);
-            Assert.True(Button("tsbRemoteCtrl").Enabled);
+            Assert.True(ToolButton("tsbRemoteCtrl").Enabled);
         }
 
         [Fact]
@@ -105,12 +104,12 @@ namespace DmsDiagnostic.Tests
             ListView tests = Find<ListView>("lvTestSelect");
             Assert.True(FormsHelper.WaitFor(() => tests.Enabled, 60, false));
             tests.Items[Constants.TestType_FirstDil_Accuracy].Selected = true;
-            Assert.True(FormsHelper.WaitFor(() => Button("tsbTestStart").Enabled, 20, false));
+            Assert.True(FormsHelper.WaitFor(() => ToolButton("tsbTestStart").Enabled, 20, false));
 
-            Button("tsbTestStart").PerformClick();
+            ToolButton("tsbTestStart").PerformClick();
             CPopupMessage popup = Find<CPopupMessage>("cPopupMessage1");
             Assert.True(FormsHelper.WaitFor(() => popup.Visible, 60, false));
-            ((System.Windows.Forms.Button)popup.Controls.Find("btnButton1", true)[0]).PerformClick();
+            FormsHelper.ClickButton1(popup);
             Assert.True(FormsHelper.WaitFor(() => tests.Items[0].ImageIndex != 2, 400, false));
 
             Assert.Equal(3, tests.Items[0].ImageIndex);

@@ -126,7 +126,7 @@ namespace DmsDiagnostic.Tests
                     if (!popup.Visible) return false;
                     popup.numericValue1 = 10;
                     popup.numericValue2 = 40;
-                    ((Button)popup.Controls.Find("btnButton1", true)[0]).PerformClick();
+                    FormsHelper.ClickButton1(popup);
                     return true;
                 });
                 NoiseResultsState state = Analyse(dme);
