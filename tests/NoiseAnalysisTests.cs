@@ -104,8 +104,8 @@ namespace DmsDiagnostic.Tests
             Assert.Null(Analyse(dme));
             Assert.True(FormsHelper.Posted("Error found on DME file row 151"));
 
-            FormsHelper.NewFolder(new DmsDiagnosticState { ignoreDmeRowErrors = true });
-            NoiseResultsState state = Analyse(WriteDme(Path.GetDirectoryName(StateRetriever.SettingsPath), 301, 150));
+            string folder = FormsHelper.NewFolder(new DmsDiagnosticState { ignoreDmeRowErrors = true });
+            NoiseResultsState state = Analyse(WriteDme(folder, 301, 150));
 
             Assert.Equal(1, state.IgnoredRowCount);
             Assert.Equal(300, state.NumberOfDMESamples);
