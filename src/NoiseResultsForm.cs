@@ -52,6 +52,10 @@ namespace DmsDiagnostic
         public NoiseResultsForm()
         {
             InitializeComponent();
+        }
+
+        private void NoiseResultsForm_Load(object sender, EventArgs e)
+        {
             // zed1 and zed3 are both docked to fill the same panel, so hiding zed3 makes the
             // event-frequency chart the one shown at start-up.
             zed3.Visible = false;
@@ -988,6 +992,7 @@ namespace DmsDiagnostic
             this.Icon = ((System.Drawing.Icon)(resources.GetObject("$this.Icon")));
             this.Name = "NoiseResultsForm";
             this.Text = "NoiseResults";
+            this.Load += new System.EventHandler(this.NoiseResultsForm_Load);
             this.splitContainer1.Panel1.ResumeLayout(false);
             this.splitContainer1.Panel2.ResumeLayout(false);
             ((System.ComponentModel.ISupportInitialize)(this.splitContainer1)).EndInit();
