@@ -62,11 +62,19 @@ namespace DmsDiagnostic.Tests
         }
 
         /// <summary>
+        /// The named control anywhere inside parent.
+        /// </summary>
+        public static T Find<T>(Control parent, string name) where T : Control
+        {
+            return (T)parent.Controls.Find(name, true)[0];
+        }
+
+        /// <summary>
         /// Answers Form1's popup with its first button, as the user does.
         /// </summary>
         public static void ClickButton1(CPopupMessage popup)
         {
-            ((Button)popup.Controls.Find("btnButton1", true)[0]).PerformClick();
+            Find<Button>(popup, "btnButton1").PerformClick();
         }
 
         /// <summary>

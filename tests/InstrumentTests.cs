@@ -51,7 +51,7 @@ namespace DmsDiagnostic.Tests
 
         private T Find<T>(string name) where T : Control
         {
-            return (T)m_Form1.Controls.Find(name, true)[0];
+            return FormsHelper.Find<T>(m_Form1, name);
         }
 
         private ToolStripItem ToolButton(string name)
@@ -89,7 +89,7 @@ namespace DmsDiagnostic.Tests
             CPopupMessage popup = Find<CPopupMessage>("cPopupMessage1");
 
             Assert.True(FormsHelper.WaitFor(() => popup.Visible, 60, false));
-            Assert.StartsWith("Engineer's Mode is not selected", popup.Controls.Find("lblMessage", true)[0].Text);
+            Assert.StartsWith("Engineer's Mode is not selected", FormsHelper.Find<Label>(popup, "lblMessage").Text);
             Assert.True(FormsHelper.WaitFor(() => Status("Control") == "Manual", 5, false));
 
             FormsHelper.ClickButton1(popup);

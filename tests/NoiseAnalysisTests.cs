@@ -120,7 +120,7 @@ namespace DmsDiagnostic.Tests
             try
             {
                 // Answered as a user would: the popup takes the message box's place in Form1.
-                CPopupMessage popup = (CPopupMessage)form1.Controls.Find("cPopupMessage1", true)[0];
+                CPopupMessage popup = FormsHelper.Find<CPopupMessage>(form1, "cPopupMessage1");
                 System.Windows.Forms.Timer answer = FormsHelper.Until(() =>
                 {
                     if (!popup.Visible) return false;
@@ -167,7 +167,7 @@ namespace DmsDiagnostic.Tests
             string serial = null;
             System.Windows.Forms.Timer closer = FormsHelper.WhenShown<NoiseResultsForm>(form =>
             {
-                serial = ((ListView)form.Controls.Find("lvTestSpec", true)[0]).Items[1].SubItems[1].Text;
+                serial = FormsHelper.Find<ListView>(form, "lvTestSpec").Items[1].SubItems[1].Text;
                 form.Close();
             });
 

@@ -53,13 +53,12 @@ namespace DmsDiagnostic.Tests
             form.DrawFrequency(state.NoiseCumulativePoints, state.CumulativeCount, state.NoiseLimitPoints, state.NumberOfDMESamples);
             form.DrawRingNoise(state.RawRingNoise, state.RmsNoiseThreshold, false);
             form.ShowSpecification(state, "stored.dmn");
-            ZedGraphControl zed1 = (ZedGraphControl)form.Controls.Find("zed1", true)[0];
-            ZedGraphControl zed2 = (ZedGraphControl)form.Controls.Find("zed2", true)[0];
-            ZedGraphControl zed3 = (ZedGraphControl)form.Controls.Find("zed3", true)[0];
+            ZedGraphControl zed1 = FormsHelper.Find<ZedGraphControl>(form, "zed1");
+            ZedGraphControl zed2 = FormsHelper.Find<ZedGraphControl>(form, "zed2");
+            ZedGraphControl zed3 = FormsHelper.Find<ZedGraphControl>(form, "zed3");
             form.Show();
             try
             {
-                FormsHelper.WaitFor(() => false, 1);
                 Assert.True(zed1.Visible);
                 Assert.False(zed3.Visible);
 
@@ -70,7 +69,6 @@ namespace DmsDiagnostic.Tests
                 Assert.Equal("Ring 10", zed3.GraphPane.CurveList[0].Label.Text);
 
                 ClickPoint(zed2, 9);
-                FormsHelper.WaitFor(() => false, 1);
 
                 Assert.False(zed3.Visible);
                 Assert.True(zed1.Visible);
