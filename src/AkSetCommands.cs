@@ -1,3 +1,4 @@
+using System.Globalization;
 using System.Text;
 
 namespace DmsDiagnostic
@@ -101,7 +102,7 @@ namespace DmsDiagnostic
             sb.Append(" ");
             sb.Append(eAkCommand.EDLL);
             sb.Append(" K0 ");
-            sb.Append(m_DilutionFlow);
+            sb.Append(m_DilutionFlow.ToString(CultureInfo.InvariantCulture));
             sb.Append(" ");
             sb.Append(m_DilutionFactor);
             sb.Append(" ");

@@ -385,6 +385,10 @@ namespace DmsDiagnostic
 						{
 							errorReason = (eErrorReason)Enum.Parse(typeof(eErrorReason), bits[3]);
 						}
+						else
+						{
+							errorReason = eErrorReason.NONE;
+						}
 					}
 					else
 					{

@@ -266,6 +266,8 @@ namespace DmsDiagnostic {
          }
          else {
             RemoveAlarm(alarm_code, source_idx, time);
+            foreach (CAlarm a in m_AlarmTable.Values)
+               if (a.index == alarm_code) m_AlarmStateList[(int)alarm_code] = true; // another source still alarming
             return false;
          }
       }
@@ -279,6 +281,8 @@ namespace DmsDiagnostic {
          }
          else {
             RemoveAlarm(alarm_code, source_idx, time);
+            foreach (CAlarm a in m_AlarmTable.Values)
+               if (a.index == alarm_code) m_AlarmStateList[(int)alarm_code] = true; // another source still alarming
             return false;
          }
       }

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Text;
 using System.ComponentModel;
+using System.Globalization;
 
 namespace DmsDiagnostic
 {
@@ -311,7 +312,7 @@ namespace DmsDiagnostic
 					throw(new Exception("Can't set DMS to STANDBY."));
 				}
 			}
-			while(AkQueryDeviceState.mode != AkDeviceState.eMode.On);
+			while(AkQueryDeviceState.mode != AkDeviceState.eMode.StandbyPause);
 		}
 		else
 		{
@@ -381,7 +382,7 @@ namespace DmsDiagnostic
 					throw(new Exception("Can't set DMS to Dry."));
 				}
 			}
-			while(AkQueryDeviceState.mode != AkDeviceState.eMode.Autozero);
+			while(AkQueryDeviceState.mode != AkDeviceState.eMode.Dry);
 		}
 		else
 		{
@@ -624,7 +625,7 @@ namespace DmsDiagnostic
 
       try
       {
-        m_FirstDilFlow = float.Parse(datums[0]);
+        m_FirstDilFlow = float.Parse(datums[0], CultureInfo.InvariantCulture);
         m_FirstDilFactor = int.Parse(datums[1]);
         m_FirstDilMode = int.Parse(datums[2]);
       }
@@ -689,7 +690,7 @@ namespace DmsDiagnostic
               {
                 datums[d] = m_AkQueryPrimaryDiluter.Datums[d];
               }
-              float flow_setpoint = float.Parse(datums[0]);
+              float flow_setpoint = float.Parse(datums[0], CultureInfo.InvariantCulture);
               int dilution_factor_setpoint = int.Parse(datums[1]);
               int dilution_mode_setpoint = int.Parse(datums[2]);
 
@@ -849,7 +850,7 @@ namespace DmsDiagnostic
       {
         m_State = eState.Connecting;
 
-        while (!m_BackgroundWorker.CancellationPending)
+        while (!((BackgroundWorker)sender).CancellationPending)
         {
           switch (m_State)
           {

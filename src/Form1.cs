@@ -527,7 +527,8 @@ namespace DmsDiagnostic
 				// Drains every queued message on each tick, even when the status update failed.
 				while (Globals.MessageQueue.Count > 0)
 				{
-					string message = Globals.MessageQueue.Dequeue();
+					string message;
+					lock (Globals.messageLock) message = Globals.MessageQueue.Dequeue();
 					this.WriteMessage(message);
 				}
 			}

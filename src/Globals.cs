@@ -41,7 +41,7 @@ namespace DmsDiagnostic
         public static int NumDmeRowsPerHour = NumDmeRowsPerMinute * 60;
 
         public static Queue<string> MessageQueue = new Queue<string>();
-        private static object messageLock = new object();
+        public static object messageLock = new object();
         private static DateTime m_StartTestTime = DateTime.Now;
 
 
@@ -136,8 +136,8 @@ namespace DmsDiagnostic
                 {
                     lock (ex)
                     {
-                        StreamWriter Writer = new StreamWriter(m_DebugFile, true);
                         String crashMessage = GetFullExceptionMessage(ex);
+                        StreamWriter Writer = new StreamWriter(m_DebugFile, true);
                         Writer.WriteLine(crashMessage);
                         Writer.Close();
                     }
@@ -163,7 +163,7 @@ namespace DmsDiagnostic
             }
             if (ex.Data != null)
                 foreach (System.Collections.DictionaryEntry de in ex.Data)
-                { builder.Append("Key: " + de.Key.ToString()); builder.Append("Value: " + de.Value.ToString()); }
+                { builder.Append("Key: " + de.Key.ToString()); builder.Append("Value: " + de.Value); }
 
             for (Exception inner = ex.InnerException; inner != null; inner = inner.InnerException)
             {

@@ -33,6 +33,7 @@ namespace DmsDiagnostic {
          }
       }
       public override bool Connect() {
+         Disconnect();
          try {
             m_tcpClient = new TcpClient( m_IpAddress, m_IpPort );
             m_tcpClient.SendTimeout = DEFAULT_TIMEOUT_MS;
@@ -63,7 +64,7 @@ namespace DmsDiagnostic {
          if ( m_tcpClient != null ) {
             m_Connected = m_tcpClient.Connected;
          }
-         if ( m_Connected ) {
+         if ( m_tcpClient != null ) {
             try {
                m_Stream.Close();
                m_tcpClient.Close();
@@ -95,6 +96,9 @@ namespace DmsDiagnostic {
                   byte[] data = new byte[1024];
                   // String to store the response ASCII representation.
                   int bytes = m_Stream.Read(data, 0, 1024);
+                  if ( bytes == 0 ) {
+                     throw new IOException( "Connection closed by the DMS" );
+                  }
                   m_RecvData = System.Text.Encoding.ASCII.GetString( data, 0, bytes);
 
                   DebugCommsWriter("DMS->PC ", m_RecvData);

@@ -63,11 +63,12 @@ namespace DmsDiagnostic
             FileStream stream = null;
             try
             {
-                stream = new FileStream(filename, FileMode.Create);
-
-                // Serialize the settings
+                // Serialize the settings, in memory first so a failure leaves the old file as it was
                 XmlSerializer serializer = new XmlSerializer(state.GetType());
-                serializer.Serialize(stream, state);
+                MemoryStream memory = new MemoryStream();
+                serializer.Serialize(memory, state);
+                stream = new FileStream(filename, FileMode.Create);
+                memory.WriteTo(stream);
             }
             catch (System.Exception ex)
             {
@@ -109,9 +110,11 @@ namespace DmsDiagnostic
 				// Get the state type
 				Type state_type = state.GetType();
 								
-				stream = new FileStream(xml_filename, FileMode.Create); // open the file to be written
 				XmlSerializer serializer = new XmlSerializer(state_type); //  format to this type of xml
-				serializer.Serialize(stream, state); // write the object out to the file as xml information
+				MemoryStream memory = new MemoryStream();
+				serializer.Serialize(memory, state); // the object as xml information, in memory first so a failure leaves the old file as it was
+				stream = new FileStream(xml_filename, FileMode.Create); // open the file to be written
+				memory.WriteTo(stream); // write the xml out to the file
 			}
 			catch (Exception ex)
 			{

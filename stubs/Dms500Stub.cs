@@ -199,7 +199,7 @@ namespace DmsDiagnostic.Stubs
 					m_Gain = fields[2][1] - '0';  // K0 M<gain>
 					return new string[0];
 				case "EDLL":                     // K0 flow factor mode
-					m_DilFlow = float.Parse(fields[2].Replace(',', '.'), Invariant);
+					m_DilFlow = float.Parse(fields[2], Invariant);
 					m_DilFactor = int.Parse(fields[3]);
 					m_DilMode = int.Parse(fields[4]);
 					return new string[0];

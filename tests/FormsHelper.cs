@@ -52,7 +52,7 @@ namespace DmsDiagnostic.Tests
         {
             while (Globals.MessageQueue.Count > 0)
             {
-                Messages.Add(Globals.MessageQueue.Dequeue().Trim());
+                lock (Globals.messageLock) Messages.Add(Globals.MessageQueue.Dequeue().Trim());
             }
         }
 

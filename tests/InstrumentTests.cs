@@ -20,10 +20,10 @@ namespace DmsDiagnostic.Tests
         private DMS500 m_Dms500;
         private string m_LogPath;
 
-        private void StartStub(bool engineers_mode = true, float leak = 0)
+        private void StartStub(bool engineers_mode = true, float leak = 0, int warmup_secs = 0)
         {
             m_LogFolder = FormsHelper.NewFolder();
-            m_Stub = new Dms500Stub(0, m_LogFolder, engineers_mode, leak, 0);
+            m_Stub = new Dms500Stub(0, m_LogFolder, engineers_mode, leak, warmup_secs);
             m_Stub.Start();
             StateRetriever.SaveState(StateRetriever.SettingsPath, new DmsDiagnosticState { ipPort = m_Stub.Port });
             Globals.PopupParams = new CPopupParams();
@@ -37,14 +37,14 @@ namespace DmsDiagnostic.Tests
                 m_Dms500.Disconnect();
                 Globals.PopupMutex.ReleaseMutex();
             }
-            m_Stub.Stop();
+            if (m_Stub != null) m_Stub.Stop();
         }
 
         #region Through Form1, as the user starts it
 
-        private void StartForm1(bool engineers_mode = true)
+        private void StartForm1(bool engineers_mode = true, int warmup_secs = 0)
         {
-            StartStub(engineers_mode);
+            StartStub(engineers_mode, 0, warmup_secs);
             m_Form1 = new Form1();
             m_Form1.Show();
         }
@@ -189,6 +189,39 @@ namespace DmsDiagnostic.Tests
             // The ramp's own log reached 10 lpm.
             float top = File.ReadAllLines(m_LogPath).Skip(1).Max(row => float.Parse(row.Split('\t')[50], System.Globalization.CultureInfo.InvariantCulture));
             Assert.Equal(10f, top, 1);
+        }
+
+        [Fact]
+        public void Commands_ReachTheModesTheyAskFor_AndAFractionalFlowUnderACommaLocale()
+        {
+            Connect();
+
+            m_Dms500.Dry();
+            Assert.Equal(AkDeviceState.eMode.Dry, m_Dms500.AkQueryDeviceState.mode);
+            m_Dms500.Standby();
+            Assert.Equal(AkDeviceState.eMode.StandbyPause, m_Dms500.AkQueryDeviceState.mode);
+
+            System.Globalization.CultureInfo.DefaultThreadCurrentCulture = new System.Globalization.CultureInfo("de-DE");
+            try
+            {
+                m_Dms500.SetPrimaryDilution(6.35f, 1, 1);
+            }
+            finally
+            {
+                System.Globalization.CultureInfo.DefaultThreadCurrentCulture = null;
+            }
+            Assert.Equal("6.35", m_Dms500.AkQueryPrimaryDiluter.Datums[0]);
+        }
+
+        [Fact]
+        public void Acknowledgement_ANormalReplyAfterAnErrorReply_ClearsTheError()
+        {
+            AkDeviceState state = new AkDeviceState();
+            state.interpretAcknowledgement("\u0002 ASTZ 0 K0 OF\u0003");
+            Assert.True(state.IsOffline);
+
+            state.interpretAcknowledgement("\u0002 ASTZ 0 S1 G0 M0 L0 W0\u0003");
+            Assert.Equal(CAkCommand.eErrorReason.NONE, state.ErrorReason);
         }
 
         [Fact]
