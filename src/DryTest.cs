@@ -4,6 +4,7 @@ using System.Collections.Generic;
 using System.Windows.Forms;
 using System.Text;
 using System.ComponentModel;
+using System.Globalization;
 
 namespace DmsDiagnostic
 {
@@ -120,7 +121,7 @@ namespace DmsDiagnostic
                 new_entry.Append(",");
                 new_entry.Append(r_DMS500.DmsSerialNumber);
                 new_entry.Append(",");
-                new_entry.Append(pressure.ToString("F3"));
+                new_entry.Append(pressure.ToString("F3", CultureInfo.InvariantCulture));
                 new_entry.Append(",");
 
                 if ((bool)e.Result == true)
@@ -209,7 +210,7 @@ namespace DmsDiagnostic
                     Directory.CreateDirectory(StateRetriever.DryTestLog);
                 }
 
-                List<string> log_list = GetFileList(StateRetriever.DryTestLog, ".dme");
+                List<string> log_list = GetFileList(StateRetriever.DryTestLog, ".ddl");
 
                 int i = 0;
 
@@ -308,7 +309,7 @@ namespace DmsDiagnostic
                     System.Console.WriteLine("Diff in Days {0}", days_old.ToString());
 
                     last_value_age = days_old;
-                    last_value     = float.Parse(entrySplit[2]);                 
+                    last_value     = float.Parse(entrySplit[2], CultureInfo.InvariantCulture);                 
                 }
             }
             catch (Exception ex)

@@ -213,7 +213,7 @@ namespace DmsDiagnostic
 
                 int flowAttemptsTimer       = 6;
 
-                while ((!sample_flow_test_pass || !firstDilFlowTestPass) && !file.EndOfStream && num_attempts <= max_no_of_attempts)
+                while ((!sample_flow_test_pass || !firstDilFlowTestPass) && num_attempts <= max_no_of_attempts)
                 {
                     if (flowAttemptsTimer > 0)
                     {

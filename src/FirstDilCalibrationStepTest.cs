@@ -226,7 +226,7 @@ namespace DmsDiagnostic
                 // Read lines from the log file and average them 
                 // to get the current applied dilution and sample flows
                 // allow 5 attempts to achieve a steady flow. 
-                while (!flow_stable && !stream_Reader.EndOfStream && (unstable_count <= MAX_UNSTABLE_ATTEMPS))
+                while (!flow_stable && (unstable_count <= MAX_UNSTABLE_ATTEMPS))
                 {
                     // It can take time for the flows to stabilise.
                     if (stable_count > 0) { stable_count--; }

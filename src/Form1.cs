@@ -385,10 +385,11 @@ namespace DmsDiagnostic
 					if (this.m_DMS500.IsReady)
 					{
 						this.lvState.Items[index++].ImageIndex = 3;
-						if (!m_PreviousReadyState)
+						if (!m_PreviousReadyState && !m_TheTest.WorkerThreadIsRunning)
 						{
 							// Called with nulls only to recompute the Start Test button on the
-							// edge where the instrument becomes ready.
+							// edge where the instrument becomes ready; a running test keeps its
+							// buttons until TestCompleted.
 							this.lvTestSelect_SelectedIndexChanged(null, null);
 						}
 						m_PreviousReadyState = true;
@@ -746,7 +747,6 @@ namespace DmsDiagnostic
 						}
 					}
 					this.tsbTestStop_Click(null, null);
-					return;
 				}
 				else
 				{
@@ -754,7 +754,8 @@ namespace DmsDiagnostic
 					return;
 				}
 			}
-			// Releases the mutex this UI thread has held since construction before disconnecting.
+			// Releases the mutex this UI thread has held since construction before disconnecting,
+			// also after an aborted test.
 			Globals.PopupMutex.ReleaseMutex();
 			this.m_DMS500.Disconnect();
 		}

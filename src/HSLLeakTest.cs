@@ -137,7 +137,7 @@ namespace DmsDiagnostic
                     e.Result = true;
                     Globals.postMessage("HSL leak test passed");
                 }
-                Globals.postMessage("Leak flow = " + (total_flow_none - total_flow_zero).ToString("F3") + " lpm");
+                Globals.postMessage("Leak flow = " + leak.ToString("F3") + " lpm");
             }
             catch (Exception ex)
             {

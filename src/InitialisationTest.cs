@@ -26,15 +26,24 @@ namespace DmsDiagnostic
 		{
 			Globals.postMessage( "Starting: " + Name, Constants.MESSAGE_TYPE_POPUP_INFO_CRITICAL, true );
 
-			
-			if( r_DMS500.IsOffline )
-				r_DMS500.SetToRemote();
-
-			if( r_DMS500.IsOnline )
+			try
 			{
-				r_DMS500.RememberFirstDilutionParameters();
+				if( r_DMS500.IsOffline )
+					r_DMS500.SetToRemote();
 
-				m_BackgroundWorker.RunWorkerAsync();
+				if( r_DMS500.IsOnline )
+				{
+					r_DMS500.RememberFirstDilutionParameters();
+
+					m_BackgroundWorker.RunWorkerAsync();
+				}
+			}
+			catch( Exception exc )
+			{
+				// The worker never runs, so the failure is reported here
+				Globals.postMessage( exc.Message, Constants.MESSAGE_TYPE_POPUP_INFO_CRITICAL, false );
+				if( TestCompleted != null )
+					TestCompleted( false );
 			}
 		}
 

@@ -96,13 +96,9 @@ namespace DmsDiagnostic
             this.lvTestSpec.Items.Add("Number of samples");
 
 
-            long total_hours = state.NumberOfDMESamples / (24 * 60 * 60 * 10);
-            long total_minutes = ((total_hours * 24 * 60 * 60 * 10) - state.NumberOfDMESamples) / (600 * 60);
-            long total_seconds = ((total_hours * 24 * 60 * 60 * 10) - (total_minutes * 600 * 60) - state.NumberOfDMESamples) / 600;
-            long total_decisecs = ((total_hours * 24 * 60 * 60 * 10) - (total_minutes * 600 * 60) - (total_seconds * 600) - state.NumberOfDMESamples) / 10;
-
-            TimeSpan time = new TimeSpan((int)total_hours, (int)total_minutes, (int)total_seconds, (int)total_decisecs);
-            string s = " (" + time.ToString(@"hh\:mm\:ss") + ")";
+            // 10 samples a second; the hours run on past a day
+            TimeSpan time = TimeSpan.FromSeconds(state.NumberOfDMESamples / 10);
+            string s = " (" + ((int)time.TotalHours).ToString("00") + time.ToString(@"\:mm\:ss") + ")";
 
 
             this.lvTestSpec.Items[2].SubItems.Add(state.NumberOfDMESamples.ToString("#,000#") + s);
@@ -549,7 +545,10 @@ namespace DmsDiagnostic
             int idx;
             // idx is the index of the nearest point within the nearest object. For the ring curve,
             // that index is the zero-based ring number.
-            zed2.GraphPane.FindNearestObject(new PointF(e.X, e.Y), this.CreateGraphics(), out select_item, out idx);
+            using (Graphics graphics = this.CreateGraphics())
+            {
+                zed2.GraphPane.FindNearestObject(new PointF(e.X, e.Y), graphics, out select_item, out idx);
+            }
             // Only hits on a line curve with an index from 0 to 21 count. Clicks on titles, axes
             // or empty space leave the selection unchanged.
             if (((select_item != null) && (select_item.GetType() == typeof(LineItem))) && ((idx >= 0) && (idx < 22)))

@@ -125,7 +125,11 @@ namespace DmsDiagnostic
             {
                 if (first_time == true)
                 {
-                    stream_reader.ReadLine();   //discard first row as flows will be changing
+                    //discard first row as flows will be changing; a log still empty has no row yet
+                    while ((stream_reader.ReadLine() == null) && (timeout_cnts++ < c_SampleTimeoutCnts))
+                    {
+                        Thread.Sleep(1000);
+                    }
                 }
 
                 for (line_pointer = 0; line_pointer < num_data_lines; line_pointer++)
@@ -153,6 +157,7 @@ namespace DmsDiagnostic
                     {
                         Globals.postMessage("Waiting for more samples", 1, false);
                         timeout_cnts++;
+                        line_pointer--;        //read this row again
                         Thread.Sleep(1000);    //wait for the stream to accumulate some more data
                     }
 
@@ -165,6 +170,7 @@ namespace DmsDiagnostic
             catch (Exception ex)
             {
                 Globals.postMessage(ex.Message, 1, false);
+                throw;
             }
 
             return arrays2D;
@@ -219,6 +225,7 @@ namespace DmsDiagnostic
             catch (Exception ex)
             {
                 Globals.postMessage(ex.Message, 1, false);
+                throw;
             }
 
             return value_array;
@@ -288,7 +295,7 @@ namespace DmsDiagnostic
                 stable_dilflow = true;
             }
 
-            if (sample_flow_error_pc < c_DilutionFlowTolerance)
+            if (sample_flow_error_pc < c_SampleFlowTolerance)
             {
                 stable_sample = true;
             }
@@ -324,7 +331,7 @@ namespace DmsDiagnostic
 
                 bool first_time = true;
                 int num_restabilisations = 3;
-                while ((stable_dilflow == false || stable_sample == false) && (stream_reader.EndOfStream != true))
+                while (stable_dilflow == false || stable_sample == false)
                 {
                     if (m_BackgroundWorker.CancellationPending == true)
                     {

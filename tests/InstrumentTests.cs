@@ -98,6 +98,46 @@ namespace DmsDiagnostic.Tests
         }
 
         [Fact]
+        public void RemoteControl_ReRunningTheInitialisation_KeepsStartTestOffUntilItCompletes()
+        {
+            // The first initialisation meets the instrument's warm-up and aborts.
+            StartForm1(true, 3);
+            ListView tests = Find<ListView>("lvTestSelect");
+            Assert.True(FormsHelper.WaitFor(() => tests.Enabled, 60, false));
+            tests.Items[Constants.TestType_HslLeak].Selected = true;
+            Assert.True(FormsHelper.WaitFor(() => ToolButton("tsbTestStart").Enabled, 20, false));
+            ToolButton("tsbManualCtrl").PerformClick();
+            Assert.True(FormsHelper.WaitFor(() => Status("DMS state") == "Manual", 5, false));
+
+            // The instrument is ready again while the initialisation still runs.
+            ToolButton("tsbRemoteCtrl").PerformClick();
+            TextBox messages = Find<TextBox>("txtMessages");
+            bool started_too_soon = false;
+            Assert.True(FormsHelper.WaitFor(() =>
+            {
+                bool done = messages.Text.Contains("Test completed successfully.");
+                started_too_soon |= !done && ToolButton("tsbTestStart").Enabled;
+                return done;
+            }, 60, false));
+            Assert.False(started_too_soon);
+            Assert.True(ToolButton("tsbTestStart").Enabled);
+        }
+
+        [Fact]
+        public void RemoteControl_BeforeInitialisation_WithTheInstrumentGone_ReportsTheFailure()
+        {
+            StartForm1(true, 3);
+            Assert.True(FormsHelper.WaitFor(() => ToolButton("tsbManualCtrl").Enabled, 60, false));
+            m_Stub.Stop();
+            Assert.True(FormsHelper.WaitFor(() => Status("Ethernet comms") == " - ", 10, false));
+            ToolButton("tsbManualCtrl").PerformClick();
+
+            ToolButton("tsbRemoteCtrl").PerformClick();
+            Assert.True(FormsHelper.WaitFor(() => Find<TextBox>("txtMessages").Text.Contains("Can't set DMS to remote."), 10, false));
+            Assert.True(ToolButton("tsbRemoteCtrl").Enabled);
+        }
+
+        [Fact]
         public void FirstDilutionAccuracy_RunFromTheList_TurnsGreen_AndLeavesItsDiagBesideTheDme()
         {
             StartForm1();
