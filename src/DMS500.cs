@@ -126,7 +126,7 @@ namespace DmsDiagnostic
 	{
 		get { return m_AkQueryAverageOverNSamples; }
 	}
-	public AkStopLoggingReturnLogFilePath AkCommunicationState
+	public AkStopLoggingReturnLogFilePath AkStopLoggingReturnLogFilePath
 	{
 		get { return m_AkStopLoggingReturnLogFilePath; }
 	}
@@ -843,7 +843,7 @@ namespace DmsDiagnostic
 
       CAlarmProcessor alarm_proc = CAlarmProcessor.getInstance();
 
-      bool downwarming = true;
+      bool warming_up = true;
       int instances_of_ready = 0;
       
       try
@@ -878,14 +878,14 @@ namespace DmsDiagnostic
 
               if (m_AkQueryDeviceState.mode == AkDeviceState.eMode.On)
               {
-                downwarming = true;
+                warming_up = true;
                 m_State = eState.WarmingUp;
                 instances_of_ready = 0;
               }
               break;
 
             case eState.WarmingUp:
-              if(++instances_of_ready >= 3 && !downwarming)
+              if(++instances_of_ready >= 3 && !warming_up)
               {
                 m_State = eState.Ready;
                 instances_of_ready = 0;
@@ -894,7 +894,7 @@ namespace DmsDiagnostic
 
             case eState.Ready:
               instances_of_ready = 0;
-              if (downwarming)
+              if (warming_up)
               {
                 m_State = eState.WarmingUp;
               }
@@ -945,8 +945,8 @@ namespace DmsDiagnostic
               	alarm_proc.CheckBoolAlarm(error_match[id], (CAlarmProcessor.eAlarmIndex)id, 0);
               }
 
-              downwarming = m_AkQueryDeviceState.warmupTimeRemaining > 0 || error_match[23];
-              alarm_proc.CheckBoolAlarm(downwarming, CAlarmProcessor.eAlarmIndex.DMS_WARMING_UP, 0);
+              warming_up = m_AkQueryDeviceState.warmupTimeRemaining > 0 || error_match[(int)CAlarmProcessor.eAlarmIndex.DMS_WARMING_UP];
+              alarm_proc.CheckBoolAlarm(warming_up, CAlarmProcessor.eAlarmIndex.DMS_WARMING_UP, 0);
               alarm_proc.setSupplementaryMessageSecsRemaining(CAlarmProcessor.eAlarmIndex.DMS_WARMING_UP, m_AkQueryDeviceState.warmupTimeRemaining);
             }
 
