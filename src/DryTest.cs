@@ -74,10 +74,10 @@ namespace DmsDiagnostic
 
                 Globals.postMessage("Column Pressure = " + pressure.ToString("F2"));
 
-                if (pressure > 20.0)   // check for absolute dry results
+                if (pressure > c_ColumnPressureAbsolute)   // check for absolute dry results
                 {
                     e.Result = false;
-                    Globals.postMessage("Dry test failed - Absolute limit = " + 20.0f.ToString() + " mbar");
+                    Globals.postMessage("Dry test failed - Absolute limit = " + c_ColumnPressureAbsolute.ToString() + " mbar");
                 }
                 else
                 {
@@ -278,7 +278,7 @@ namespace DmsDiagnostic
                         if (line_data != null)
                         {
                             split = line_data.Split(',');
-                            if (split[3].ToUpper() == "PASS")
+                            if (split[c_DryTestResultIdx].ToUpper() == "PASS")
                             {
                                 PassEntryList.Add(line_data);
                             }
@@ -324,10 +324,8 @@ namespace DmsDiagnostic
 
         private float measureColumnPressure(string test_folder)
         {
-            int num_columns         = 0;
-            int col_pos             = 0;
             float  avg_column_pressure = 0;
-            bool found_mode         = false;
+            bool pressure_stable         = false;
 
             List<string> log_list = this.GetFileList(test_folder, ".dme");
 
@@ -336,28 +334,23 @@ namespace DmsDiagnostic
 
             string qualifiedLog = getQualifiedLogName(test_folder, log_list, ".dme");
 
-            float[]  col            = new float[100];
             System.IO.StreamReader file = null;
 
             var logFile = System.IO.File.Open(qualifiedLog, System.IO.FileMode.Open, System.IO.FileAccess.Read, System.IO.FileShare.ReadWrite);
 
             file = new System.IO.StreamReader(logFile);
-            num_columns = 1;
 
-            float[,] two_d_array    = new float[100, num_columns];
-            int[]   col_array       = new int[1] { 48 };
+            int[]   col_array       = new int[1] { c_CLPressureIdx };
             bool first_read         = true;
 
-            while (!found_mode)
+            while (!pressure_stable)
             {
-                two_d_array = getArrays(file, first_read, 100, col_array);
+                float[,] two_d_array = getArrays(file, first_read, c_RowsToRead, col_array);
 
                 if (m_BackgroundWorker.CancellationPending) 
                     throw new System.Exception("Aborting test.");
 
-                col_pos = 0;
-
-                col = splitArray(two_d_array, col_pos);
+                float[] col = splitArray(two_d_array, 0);
 
                 first_read = false;
 
@@ -366,10 +359,10 @@ namespace DmsDiagnostic
                 if (m_BackgroundWorker.CancellationPending) 
                     throw new System.Exception("Aborting test.");
 
-                // Stable once the latest reading is within 5 of the average
-                if ((col[99] >= (avg_column_pressure - 5.0f)) && (col[99] <= (avg_column_pressure + 5.0f)))
+                // Stable once the latest reading is within c_ColumnPressureTolerance of the average
+                if ((col[c_RowsToRead - 1] >= (avg_column_pressure - c_ColumnPressureTolerance)) && (col[c_RowsToRead - 1] <= (avg_column_pressure + c_ColumnPressureTolerance)))
                 {
-                    found_mode = true;
+                    pressure_stable = true;
                 }
             }
 
