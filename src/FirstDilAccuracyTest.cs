@@ -177,8 +177,8 @@ namespace DmsDiagnostic
         
         private bool runDilutionValueTest(string log_path)
         {
-            float  LPM_sample         = 0;
-            float  DL                 = 0;
+            float  sample_flow_average = 0;
+            float  dilflow_average     = 0;
             
             // Keep track of stable flow attempts
             Int16  num_attempts      = 0;
@@ -192,14 +192,10 @@ namespace DmsDiagnostic
             // The sample flow should be dilution flow plus or minus 0.05
             //
 
-            Int32  numRows           = 2;
-
             bool test_passed         = false;
 
             // Variables for flow checking below
             int[]  col_array         = new int[2];
-
-            int max_no_of_attempts      = 5;
 
             System.IO.StreamReader file = null;
 
@@ -209,11 +205,11 @@ namespace DmsDiagnostic
 
                 file = new System.IO.StreamReader(logObject);
                 
-                bool openingPair  = true;
+                bool first_time  = true;
 
                 int flowAttemptsTimer       = 6;
 
-                while ((!sample_flow_test_pass || !firstDilFlowTestPass) && num_attempts <= max_no_of_attempts)
+                while ((!sample_flow_test_pass || !firstDilFlowTestPass) && num_attempts <= c_MaxUnstableLoops)
                 {
                     if (flowAttemptsTimer > 0)
                     {
@@ -225,7 +221,7 @@ namespace DmsDiagnostic
                         num_attempts++;
                     }
 
-                    if (num_attempts > max_no_of_attempts)
+                    if (num_attempts > c_MaxUnstableLoops)
                     {
                         Globals.postMessage("Max stable flow attempts exceeded.");
                         m_BackgroundWorker.CancelAsync();
@@ -236,54 +232,44 @@ namespace DmsDiagnostic
                         throw new System.Exception("Aborting test.");
 
                     // Read file
-                    float[] test1       = new float[100];
-                    float[] test2       = new float[100];
+                    col_array[0] = c_SampleFlowIdx;
+                    col_array[1] = c_DilutionFlowIdx;
 
-                    float[,] retrieved  = new float[100, numRows];
-                    numRows         = 2;
+                    float[,] retrieved  = getArrays(file, first_time, c_RowsToRead, col_array);
 
-                    col_array[0] = 47;
-                    col_array[1] = 50;
+                    first_time = false;
 
-                    retrieved = getArrays(file, openingPair, 100, col_array);
+                    float[] sample_flow_array = splitArray(retrieved, 0);
 
-                    openingPair = false;
+                    float[] dilflow_array     = splitArray(retrieved, 1);
 
-                    int col_pos     = 0;
+                    sample_flow_average = calcAverages(sample_flow_array);
 
-                    test1           = splitArray(retrieved, col_pos);
+                    dilflow_average     = calcAverages(dilflow_array);
 
-                    col_pos         = 1;
+                    Globals.SampleFlow   = sample_flow_average;
 
-                    test2           = splitArray(retrieved, col_pos);
+                    Globals.FirstDilFlow = dilflow_average;
 
-                    LPM_sample      = calcAverages(test1);
-
-                    DL              = calcAverages(test2);
-
-                    Globals.SampleFlow   = LPM_sample;
-
-                    Globals.FirstDilFlow = DL;
-
-                    testFlowsStable((flowAttemptsTimer > 0), test2, test1, DL, LPM_sample, ref sample_flow_test_pass, ref firstDilFlowTestPass);
+                    testFlowsStable((flowAttemptsTimer > 0), dilflow_array, sample_flow_array, dilflow_average, sample_flow_average, ref firstDilFlowTestPass, ref sample_flow_test_pass);
 
                     if (sample_flow_test_pass)
                     {
                         if (firstDilFlowTestPass)
                         {
                             // Check the flow ranges
-                            if ((DL < 6.25f) || (DL > 6.45f))
+                            if ((dilflow_average < 6.25f) || (dilflow_average > 6.45f))
                             {
-                                Globals.postMessage("Dilution flow out of tolerance = " + DL.ToString("F2") + " lpm");
+                                Globals.postMessage("Dilution flow out of tolerance = " + dilflow_average.ToString("F2") + " lpm");
                                 test_passed             = false;
                                 sample_flow_test_pass   = false;
                                 firstDilFlowTestPass    = false;
 
                                 m_BackgroundWorker.CancelAsync();
                             }
-                            else if ((LPM_sample < DL - 0.05f) || (LPM_sample > DL + 0.05f))
+                            else if ((sample_flow_average < dilflow_average - c_SampleFlowTolerance) || (sample_flow_average > dilflow_average + c_SampleFlowTolerance))
                             {
-                                Globals.postMessage("Sample flow - Dilution flow = " + (LPM_sample-DL).ToString("F3") + " lpm    **");
+                                Globals.postMessage("Sample flow - Dilution flow = " + (sample_flow_average - dilflow_average).ToString("F3") + " lpm    **");
                                 Globals.postMessage("Sample flow out of tolerance");
                                 test_passed             = false;
                                 sample_flow_test_pass   = false;
@@ -293,7 +279,7 @@ namespace DmsDiagnostic
                             }
                             else
                             {
-                                Globals.postMessage("Sample flow - Dilution flow = " + (LPM_sample - DL).ToString("F3") + " lpm    **");
+                                Globals.postMessage("Sample flow - Dilution flow = " + (sample_flow_average - dilflow_average).ToString("F3") + " lpm    **");
 
                                 Globals.postMessage("Sample flow test passed");
                                 test_passed = true;

@@ -183,11 +183,10 @@ namespace DmsDiagnostic
             const float TEST_FLOW_POINTS = 60;    // No of steps used to ramp the dilution flow set points
             float dilflow_average = 0f; // This is the average of the dilution flow reading
             int[] flowColumns = new int[2];
-            flowColumns[0] = 47;  // Sample flow column
-            flowColumns[1] = 50;  // 1st dilution flow column
+            flowColumns[0] = c_SampleFlowIdx;
+            flowColumns[1] = c_DilutionFlowIdx;
 
-            const int array_count = 1;
-            float[] current_flow = new float[array_count];
+            float[] current_flow;
 
             try
             {
@@ -199,7 +198,7 @@ namespace DmsDiagnostic
                 // Ramp test up 
                 for (int i = 0; i <= TEST_FLOW_POINTS; i++)
                 {
-                    float dilflow_setpoint = 1.0f + ((9f * (float)i) / TEST_FLOW_POINTS);
+                    float dilflow_setpoint = 1.0f + ((9f * i) / TEST_FLOW_POINTS);
                     r_DMS500.SetPrimaryDilution(dilflow_setpoint, 1, 0);
                     System.Threading.Thread.Sleep(1000);
 
@@ -232,7 +231,7 @@ namespace DmsDiagnostic
                 // Ramp test down
                 for (int i = (int)TEST_FLOW_POINTS; i >= 0; i--)
                 {
-                    float dilution_flow_setpoint = 1f + ((9f * (float)i) / TEST_FLOW_POINTS);
+                    float dilution_flow_setpoint = 1f + ((9f * i) / TEST_FLOW_POINTS);
                     r_DMS500.SetPrimaryDilution(dilution_flow_setpoint, 1, 0); 
                     System.Threading.Thread.Sleep(1000);
 

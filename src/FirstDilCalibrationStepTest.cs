@@ -201,13 +201,9 @@ namespace DmsDiagnostic
             float dilution_flow_average = 0f; // This is the average of the dilution flow reading
             int unstable_count = 0;
             bool flow_stable = false;
-            bool flow_resumed = true;
-            int array_count = 2;
-            int idx;
+            bool sample_flow_stable = true;
             bool test_in_tolerance = false;
-            const int number_of_flow_readings = 100; // Number of samples read in for calcing average
             int[] flowColumns = new int[2];
-            const int MAX_UNSTABLE_ATTEMPS = 5;
             int stable_count = 6;
 
             try
@@ -226,13 +222,13 @@ namespace DmsDiagnostic
                 // Read lines from the log file and average them 
                 // to get the current applied dilution and sample flows
                 // allow 5 attempts to achieve a steady flow. 
-                while (!flow_stable && (unstable_count <= MAX_UNSTABLE_ATTEMPS))
+                while (!flow_stable && (unstable_count <= c_MaxUnstableLoops))
                 {
                     // It can take time for the flows to stabilise.
                     if (stable_count > 0) { stable_count--; }
                     if (stable_count == 0) { unstable_count++; }
 
-                    if (unstable_count > MAX_UNSTABLE_ATTEMPS)
+                    if (unstable_count > c_MaxUnstableLoops)
                     {
                         Globals.postMessage("Max stable flow attempts exceeded.");
                         m_BackgroundWorker.CancelAsync();
@@ -240,23 +236,17 @@ namespace DmsDiagnostic
 
                     if (m_BackgroundWorker.CancellationPending) { throw new Exception("Aborting test."); }
 
-                    // Read number_of_flow_readings lines from log file and collect flow values 
-                    float[] sampleArray = new float[number_of_flow_readings];
-                    float[] dilArray = new float[number_of_flow_readings];
-                    float[,] flow_array = new float[number_of_flow_readings, array_count];
-                    array_count = 2;
-                    flowColumns[0] = 47;
-                    flowColumns[1] = 50;
+                    // Read c_RowsToRead lines from log file and collect flow values 
+                    flowColumns[0] = c_SampleFlowIdx;
+                    flowColumns[1] = c_DilutionFlowIdx;
 
                     // Get two columns of data and return into array
-                    flow_array = getArrays(stream_Reader, start_of_stream, number_of_flow_readings, flowColumns);
+                    float[,] flow_array = getArrays(stream_Reader, start_of_stream, c_RowsToRead, flowColumns);
 
                     start_of_stream = false;
 
-                    idx = 0;
-                    sampleArray = splitArray(flow_array, idx);
-                    idx = 1;
-                    dilArray = splitArray(flow_array, idx);
+                    float[] sampleArray = splitArray(flow_array, 0);
+                    float[] dilArray = splitArray(flow_array, 1);
 
                     sample_flow_average = calcAverages(sampleArray);
                     dilution_flow_average = calcAverages(dilArray);
@@ -267,7 +257,7 @@ namespace DmsDiagnostic
                     // Now check if all flows are within tolerances for long enough
                     testFlowsStable((stable_count > 0), dilArray, sampleArray,
                         dilution_flow_average, sample_flow_average, ref flow_stable,
-                        ref flow_resumed);
+                        ref sample_flow_stable);
 
                     if (flow_stable)
                     {

@@ -127,7 +127,7 @@ namespace DmsDiagnostic
                 leak = total_flow_zero - total_flow_none;
 
 
-                if ((leak > 0.05f) || (leak < -0.05f))
+                if ((leak > c_LeakFlowTolerance) || (leak < -c_LeakFlowTolerance))
                 {
                     e.Result = false;
                     Globals.postMessage("HSL leak test failed");

@@ -140,7 +140,7 @@ namespace DmsDiagnostic
                     }
 
                     string tab_separated_values = stream_reader.ReadLine();
-                    Thread.Sleep(c_RowsToRead);
+                    Thread.Sleep(100);
                     if (tab_separated_values != null)
                     {
                         timeout_cnts = 0;
@@ -352,17 +352,12 @@ namespace DmsDiagnostic
                     }
                     //needs at least 100 samples from when the flows were changed to determine whether they are stable
 
-                    float[] sample_flow_array = new float[c_RowsToRead];
-                    float[] dilflow_array = new float[c_RowsToRead];
-                    int num_data_indices = data_indices.Length;
-                    float[,] arrays2D = new float[c_RowsToRead, num_data_indices];
-
                     data_indices[0] = c_SampleFlowIdx;
                     data_indices[1] = c_DilutionFlowIdx;
-                    arrays2D = this.getArrays(stream_reader, first_time, c_RowsToRead, data_indices);
+                    float[,] arrays2D = this.getArrays(stream_reader, first_time, c_RowsToRead, data_indices);
 
-                    sample_flow_array = splitArray(arrays2D, 0);
-                    dilflow_array = splitArray(arrays2D, 1);
+                    float[] sample_flow_array = splitArray(arrays2D, 0);
+                    float[] dilflow_array = splitArray(arrays2D, 1);
                     first_time = false;
 
                     //get average and calculate average error
@@ -467,7 +462,7 @@ namespace DmsDiagnostic
                         stream_reader_log_file = new StreamReader(file_stream);
 
                         string log_1st_line = stream_reader_log_file.ReadLine();
-                        Thread.Sleep(c_RowsToRead);
+                        Thread.Sleep(100);
                         string log_2nd_line = stream_reader_log_file.ReadLine();
                         if (log_2nd_line != null)
                         {
