@@ -48,7 +48,7 @@ namespace DmsDiagnostic
 		/// Window size with the status panel shown; m_CollapsedSize is narrower by the panel's
 		/// width and has the same height.
 		/// </summary>
-		private Size m_FullSize = new Size(0x488, 520);
+		private Size m_FullSize = new Size(1160, 520);
 		/// <summary>
 		/// Test currently owning the UI; the constructor always sets one, so later calls to
 		/// WorkerThreadIsRunning and ProgressPercent have an object to ask.
@@ -58,7 +58,7 @@ namespace DmsDiagnostic
 		private SplitContainer splitContainer1;
 		private ListView lvTestSelect;
 		private ColumnHeader columnHeader2;
-		private Size m_CollapsedSize = new Size(0x37F, 520);
+		private Size m_CollapsedSize = new Size(895, 520);
 		private StatusStrip statusStrip1;
 		private ToolStrip toolStrip1;
 		private ToolStripButton tsbManualCtrl;
@@ -88,8 +88,7 @@ namespace DmsDiagnostic
 		private CPopupMessage cPopupMessage1;
 
 		/// <summary>
-		/// Values follow the order of keys in imageList1, which is why the raw indices used below
-		/// mean 2 active, 3 green, 4 red and 6 grey.
+		/// Values follow the order of keys in imageList1.
 		/// </summary>
 		private enum eImage
 		{
@@ -130,10 +129,10 @@ namespace DmsDiagnostic
 			int index = 0;
 			// List position is the index later passed to TestFactory.CreateTest, so the list must
 			// keep the order of TestNames and must not be sorted.
-			foreach (string str2 in TestFactory.TestNames)
+			foreach (string test_name in TestFactory.TestNames)
 			{
-				this.lvTestSelect.Items.Add(str2);
-				this.lvTestSelect.Items[index].ImageIndex = -1;
+				this.lvTestSelect.Items.Add(test_name);
+				this.lvTestSelect.Items[index].ImageIndex = (int)eImage.IMG_NONE;
 				index++;
 			}
 			this.columnHeader2.Width = this.lvTestSelect.Width - 4;
@@ -144,47 +143,47 @@ namespace DmsDiagnostic
 			index = 0;
 			this.lvState.Items.Add("Ethernet comms");
 			this.lvState.Items[index].SubItems.Add(" - ");
-			this.lvState.Items[index++].ImageIndex = 4;
+			this.lvState.Items[index++].ImageIndex = (int)eImage.IMG_RED;
 			this.lvState.Items.Add("Control");
 			this.lvState.Items[index].SubItems.Add(" - ");
-			this.lvState.Items[index++].ImageIndex = 4;
+			this.lvState.Items[index++].ImageIndex = (int)eImage.IMG_RED;
 			this.lvState.Items.Add("DMS state");
 			this.lvState.Items[index].SubItems.Add(" - ");
-			this.lvState.Items[index++].ImageIndex = 4;
+			this.lvState.Items[index++].ImageIndex = (int)eImage.IMG_RED;
 			this.lvState.Items.Add("Instrument control");
 			this.lvState.Items[index].SubItems.Add(" - ");
-			this.lvState.Items[index++].ImageIndex = 4;
+			this.lvState.Items[index++].ImageIndex = (int)eImage.IMG_RED;
 			this.lvState.Items.Add("Serial number");
 			this.lvState.Items[index].SubItems.Add(" -");
-			this.lvState.Items[index++].ImageIndex = 4;
+			this.lvState.Items[index++].ImageIndex = (int)eImage.IMG_RED;
 			this.lvState.Items.Add("Engineer's mode");
 			this.lvState.Items[index].SubItems.Add(" - ");
-			this.lvState.Items[index++].ImageIndex = 4;
+			this.lvState.Items[index++].ImageIndex = (int)eImage.IMG_RED;
 			this.lvState.Items.Add("Warmup secs");
 			this.lvState.Items[index].SubItems.Add(" - ");
-			this.lvState.Items[index++].ImageIndex = 4;
+			this.lvState.Items[index++].ImageIndex = (int)eImage.IMG_RED;
 			this.lvState.Items.Add("Sample flow select");
 			this.lvState.Items[index].SubItems.Add(" - ");
-			this.lvState.Items[index++].ImageIndex = 6;
+			this.lvState.Items[index++].ImageIndex = (int)eImage.IMG_GREY;
 			this.lvState.Items.Add("Logging");
 			this.lvState.Items[index].SubItems.Add(" - ");
-			this.lvState.Items[index++].ImageIndex = 6;
+			this.lvState.Items[index++].ImageIndex = (int)eImage.IMG_GREY;
 
 			this.lvState.Items.Add("1st Dil flow setpoint");
 			this.lvState.Items[index].SubItems.Add(" - ");
 			// Text coloured like the list's Control background is effectively hidden until a test
 			// thread is running and timer1_Tick fills these three flow rows.
 			this.lvState.Items[index].ForeColor = Color.FromKnownColor(KnownColor.Control);
-			this.lvState.Items[index++].ImageIndex = -1;
+			this.lvState.Items[index++].ImageIndex = (int)eImage.IMG_NONE;
 			this.lvState.Items.Add("1st Dil flow measurement");
 			this.lvState.Items[index].SubItems.Add(" - ");
 			this.lvState.Items[index].ForeColor = Color.FromKnownColor(KnownColor.Control);
-			this.lvState.Items[index++].ImageIndex = -1;
+			this.lvState.Items[index++].ImageIndex = (int)eImage.IMG_NONE;
 			this.lvState.Items.Add("Sample flow measurement");
 			this.lvState.Items[index].SubItems.Add(" - ");
 			this.lvState.Items[index].ForeColor = Color.FromKnownColor(KnownColor.Control);
-			this.lvState.Items[index++].ImageIndex = -1;
-			this.chState.Width = 0xaf;
+			this.lvState.Items[index++].ImageIndex = (int)eImage.IMG_NONE;
+			this.chState.Width = 175;
 			this.chValue.Width = (this.lvState.Width - this.chState.Width) - 4;
 
 			this.tsbManualCtrl.Enabled = false;
@@ -199,7 +198,7 @@ namespace DmsDiagnostic
 			Assembly executingAssembly = Assembly.GetExecutingAssembly();
 			FileVersionInfo versionInfo = FileVersionInfo.GetVersionInfo(executingAssembly.Location);
 			string version = versionInfo.FileVersion;
-			base.Text = "DMS500 Tests (Version " + version + ")";
+			this.Text = "DMS500 Tests (Version " + version + ")";
 
 			string directoryName = Path.GetDirectoryName(Application.ExecutablePath);
 			this.m_DiagnosticsFile = directoryName + @"\DiagnosticsLog.txt";
@@ -212,11 +211,11 @@ namespace DmsDiagnostic
 			this.cPopupMessage1.SendToBack();
 			this.txtMessages.Visible = true;
 
-			// Polls the connection every 250 ms for at most 11 checks (num3 reaches 11 > 10),
+			// Polls the connection every 250 ms for at most 11 checks (counter reaches 11 > 10),
 			// about 2.75 s on the UI thread; if no connection comes up, no test starts and the
 			// user must press Remote Control.
-			int num2 = 10;
-			int num3 = 0;
+			int attempts = 10;
+			int counter = 0;
 			do
 			{
 				Thread.Sleep(250);
@@ -225,8 +224,8 @@ namespace DmsDiagnostic
 					this.m_TheTest.Start();
 					break;
 				}
-				num3++;
-				if (num3 > num2)
+				counter++;
+				if (counter > attempts)
 				{
 					return;
 				}
@@ -347,7 +346,7 @@ namespace DmsDiagnostic
 		}
 
 		/// <summary>
-		/// Runs every 1000 ms on the UI thread. flag ends true if any monitored condition is red,
+		/// Runs every 1000 ms on the UI thread. alarming ends true if any monitored condition is red,
 		/// which selects the red or green status button; exceptions inside the update are
 		/// discarded, and the finally block still drains the message queue.
 		/// </summary>
@@ -358,7 +357,7 @@ namespace DmsDiagnostic
 				this.ShowPopupMessage(Globals.PopupParams);
 			}
 
-			bool flag = false;
+			bool alarming = false;
 			this.lvState.BeginUpdate();
 			try
 			{
@@ -366,25 +365,25 @@ namespace DmsDiagnostic
 				if (this.m_DMS500.IsConnected)
 				{
 					this.lvState.Items[index].SubItems[1].Text = "Connected";
-					this.lvState.Items[index++].ImageIndex = 3;
+					this.lvState.Items[index++].ImageIndex = (int)eImage.IMG_GREEN;
 					if (this.m_DMS500.IsOnline)
 					{
 						this.lvState.Items[index].SubItems[1].Text = "Remote";
-						this.lvState.Items[index++].ImageIndex = 3;
+						this.lvState.Items[index++].ImageIndex = (int)eImage.IMG_GREEN;
 					}
 					else
 					{
-						flag = true;
+						alarming = true;
 						this.lvState.Items[index].SubItems[1].Text = "Manual";
-						this.lvState.Items[index++].ImageIndex = 4;
+						this.lvState.Items[index++].ImageIndex = (int)eImage.IMG_RED;
 					}
 
 					// Reaching here means connected, so the rows from here on are filled in the
 					// order the constructor created them.
-					this.lvState.Items[index].SubItems[1].Text = this.m_DMS500.State.ToString();
+					this.lvState.Items[index].SubItems[1].Text = this.m_DMS500.State;
 					if (this.m_DMS500.IsReady)
 					{
-						this.lvState.Items[index++].ImageIndex = 3;
+						this.lvState.Items[index++].ImageIndex = (int)eImage.IMG_GREEN;
 						if (!m_PreviousReadyState && !m_TheTest.WorkerThreadIsRunning)
 						{
 							// Called with nulls only to recompute the Start Test button on the
@@ -396,68 +395,68 @@ namespace DmsDiagnostic
 					}
 					else
 					{
-						flag = true;
-						this.lvState.Items[index++].ImageIndex = 4;
+						alarming = true;
+						this.lvState.Items[index++].ImageIndex = (int)eImage.IMG_RED;
 						m_PreviousReadyState = false;
 					}
 
 					this.lvState.Items[index].SubItems[1].Text = this.m_DMS500.AkQueryDeviceState.mode.ToString();
 					if (this.m_DMS500.AkQueryDeviceState.mode == AkDeviceState.eMode.On)
 					{
-						this.lvState.Items[index++].ImageIndex = 3;
+						this.lvState.Items[index++].ImageIndex = (int)eImage.IMG_GREEN;
 					}
 					else
 					{
-						flag = true;
-						this.lvState.Items[index++].ImageIndex = 4;
+						alarming = true;
+						this.lvState.Items[index++].ImageIndex = (int)eImage.IMG_RED;
 					}
 
 					if (this.m_DMS500.DmsSerialNumber == null)
 					{
-						flag = true;
+						alarming = true;
 						this.lvState.Items[index].SubItems[1].Text = " - ";
-						this.lvState.Items[index++].ImageIndex = 4;
+						this.lvState.Items[index++].ImageIndex = (int)eImage.IMG_RED;
 					}
 					else
 					{
 						this.lvState.Items[index].SubItems[1].Text = this.m_DMS500.DmsSerialNumber;
-						this.lvState.Items[index++].ImageIndex = 3;
+						this.lvState.Items[index++].ImageIndex = (int)eImage.IMG_GREEN;
 					}
 
 					this.lvState.Items[index].SubItems[1].Text = this.m_DMS500.EngineersModeSelected.ToString();
 					if (!this.m_DMS500.EngineersModeSelected)
 					{
-						flag = true;
-						this.lvState.Items[index++].ImageIndex = 4;
+						alarming = true;
+						this.lvState.Items[index++].ImageIndex = (int)eImage.IMG_RED;
 					}
 					else
 					{
-						this.lvState.Items[index++].ImageIndex = 3;
+						this.lvState.Items[index++].ImageIndex = (int)eImage.IMG_GREEN;
 					}
 
 					this.lvState.Items[index].SubItems[1].Text = this.m_DMS500.AkQueryDeviceState.warmupTimeRemaining.ToString();
 					if (this.m_DMS500.AkQueryDeviceState.warmupTimeRemaining > 0)
 					{
-						flag = true;
-						this.lvState.Items[index++].ImageIndex = 4;
+						alarming = true;
+						this.lvState.Items[index++].ImageIndex = (int)eImage.IMG_RED;
 					}
 					else
 					{
-						this.lvState.Items[index++].ImageIndex = 3;
+						this.lvState.Items[index++].ImageIndex = (int)eImage.IMG_GREEN;
 					}
 
 					this.lvState.Items[index].SubItems[1].Text = this.m_DMS500.AkQueryDeviceState.gasSetting.ToString();
 					// Sample flow select is always green here; Logging off shows grey rather than
-					// red and does not set flag.
-					this.lvState.Items[index++].ImageIndex = 3;
+					// red and does not set alarming.
+					this.lvState.Items[index++].ImageIndex = (int)eImage.IMG_GREEN;
 					this.lvState.Items[index].SubItems[1].Text = this.m_DMS500.AkQueryDeviceState.logging.ToString();
 					if (!this.m_DMS500.AkQueryDeviceState.logging)
 					{
-						this.lvState.Items[index++].ImageIndex = 6;
+						this.lvState.Items[index++].ImageIndex = (int)eImage.IMG_GREY;
 					}
 					else
 					{
-						this.lvState.Items[index++].ImageIndex = 3;
+						this.lvState.Items[index++].ImageIndex = (int)eImage.IMG_GREEN;
 					}
 
 					// Flow values come from Globals and are shown only while a test worker is
@@ -489,25 +488,25 @@ namespace DmsDiagnostic
 				}
 				else
 				{
-					flag = true;
-					bool flag2 = true;
-					// Rows up to and including Logging turn red; flag2 is cleared after Logging
-					// itself is handled, so only the later flow rows lose their image.
+					alarming = true;
+					bool up_to_logging = true;
+					// Rows up to and including Logging turn red; up_to_logging is cleared after
+					// Logging itself is handled, so only the later flow rows lose their image.
 					foreach (ListViewItem item in this.lvState.Items)
 					{
-						if (flag2)
+						if (up_to_logging)
 						{
-							item.ImageIndex = 4;
+							item.ImageIndex = (int)eImage.IMG_RED;
 							item.SubItems[1].Text = " - ";
 						}
 						else
 						{
-							item.ImageIndex = -1;
+							item.ImageIndex = (int)eImage.IMG_NONE;
 							item.SubItems[1].Text = " - ";
 						}
 						if (item.Text == "Logging")
 						{
-							flag2 = false;
+							up_to_logging = false;
 						}
 					}
 				}
@@ -523,8 +522,8 @@ namespace DmsDiagnostic
 			finally
 			{
 				this.lvState.EndUpdate();
-				this.tsbViewStateRed.Visible = flag;
-				this.tsbViewStateGreen.Visible = !flag;
+				this.tsbViewStateRed.Visible = alarming;
+				this.tsbViewStateGreen.Visible = !alarming;
 				// Drains every queued message on each tick, even when the status update failed.
 				while (Globals.MessageQueue.Count > 0)
 				{
@@ -555,15 +554,15 @@ namespace DmsDiagnostic
 			{
 				int selectedIndex = this.lvTestSelect.SelectedIndices[0];
 				this.lvTestSelect.BeginUpdate();
-				this.lvTestSelect.Items[selectedIndex].ImageIndex = success ? 3 : 4;
+				this.lvTestSelect.Items[selectedIndex].ImageIndex = (int)(success ? eImage.IMG_GREEN : eImage.IMG_RED);
 				this.lvTestSelect.EndUpdate();
 			}
-			// Waits for the timer to empty the message queue: num2 counts 9, 8 … 1, so at most 9
+			// Waits for the timer to empty the message queue: attempts counts 9, 8 … 1, so at most 9
 			// sleeps of 250 ms, about 2.25 s, with DoEvents letting timer1_Tick run between them.
-			int num2 = 10;
+			int attempts = 10;
 			while (Globals.MessageQueue.Count > 0)
 			{
-				if (--num2 <= 0)
+				if (--attempts <= 0)
 				{
 					break;
 				}
@@ -603,14 +602,14 @@ namespace DmsDiagnostic
 				// below still run.
 				if (File.Exists(this.m_DiagnosticsFile) && (this.m_DmsLogFile != null))
 				{
-					string str = this.m_DmsLogFile.Remove(this.m_DmsLogFile.LastIndexOf("."));
-					str = str + ".diag";
-					File.Move(this.m_DiagnosticsFile, str);
+					string diag_file = this.m_DmsLogFile.Remove(this.m_DmsLogFile.LastIndexOf("."));
+					diag_file = diag_file + ".diag";
+					File.Move(this.m_DiagnosticsFile, diag_file);
 				}
 			}
-			catch (Exception exception1)
+			catch (Exception ex)
 			{
-				MessageBox.Show(exception1.Message, "Test Completed");
+				MessageBox.Show(ex.Message, "Test Completed");
 			}
 			// Remote is offered only while the instrument is offline, and Manual is always the
 			// opposite.
@@ -643,7 +642,7 @@ namespace DmsDiagnostic
 			this.lvTestSelect.BeginUpdate();
 			foreach (ListViewItem item in this.lvTestSelect.Items)
 			{
-				item.ImageIndex = -1;
+				item.ImageIndex = (int)eImage.IMG_NONE;
 			}
 			this.lvTestSelect.EndUpdate();
 		}
@@ -653,9 +652,9 @@ namespace DmsDiagnostic
 			if (this.lvTestSelect.SelectedIndices.Count > 0)
 			{
 				int selectedIndex = this.lvTestSelect.SelectedIndices[0];
-				// Image 2 marks the test as active until TestCompleted replaces it with green or
+				// The active image marks the test until TestCompleted replaces it with green or
 				// red.
-				this.lvTestSelect.Items[selectedIndex].ImageIndex = 2;
+				this.lvTestSelect.Items[selectedIndex].ImageIndex = (int)eImage.IMG_ACTIVE;
 				try
 				{
 					// The previous test object is replaced, and the new one gets its own event
@@ -676,9 +675,9 @@ namespace DmsDiagnostic
 					this.m_DmsLogFile = null;
 					this.m_TheTest.Start();
 				}
-				catch (Exception exception1)
+				catch (Exception ex)
 				{
-					MessageBox.Show(exception1.Message, "Error - Start", MessageBoxButtons.OK, MessageBoxIcon.Hand);
+					MessageBox.Show(ex.Message, "Error - Start", MessageBoxButtons.OK, MessageBoxIcon.Hand);
 				}
 			}
 		}
@@ -733,7 +732,7 @@ namespace DmsDiagnostic
 				if (MessageBox.Show("There's a test running.\nDo you really want to abort the test and exit?", "Confirm termination...", MessageBoxButtons.OKCancel, MessageBoxIcon.Exclamation) == DialogResult.OK)
 				{
 					this.m_TheTest.Stop();
-					int num = 0;
+					int counter = 0;
 					while (true)
 					{
 						Thread.Sleep(250);
@@ -741,7 +740,7 @@ namespace DmsDiagnostic
 						{
 							break;
 						}
-						if (++num >= 10)
+						if (++counter >= 10)
 						{
 							break;
 						}
@@ -811,14 +810,14 @@ namespace DmsDiagnostic
 							// both named after the .dme file.
 							NoiseResultsState state = (NoiseResultsState)StateRetriever.GetState(path, typeof(NoiseResultsState));
 							NoiseResultsForm form = new NoiseResultsForm();
-							string str3 = Path.ChangeExtension(path, ".dmr");
-							float[,] ringData = NoiseAnalysisTest.ReadRingData(str3);
+							string ring_data_path = Path.ChangeExtension(path, ".dmr");
+							float[,] ringData = NoiseAnalysisTest.ReadRingData(ring_data_path);
 							form.setRingData(ringData);
 							form.DrawFrequency(state.NoiseCumulativePoints, state.CumulativeCount, state.NoiseLimitPoints, state.NumberOfDMESamples);
 							// The flag becomes true once the sample count reaches six times
 							// Globals.NumDmeRowsPerMinute.
-							bool fiveMins = state.NumberOfDMESamples >= (Globals.NumDmeRowsPerMinute * 6);
-							form.DrawRingNoise(state.RawRingNoise, state.RmsNoiseThreshold, fiveMins);
+							bool apply_threshold = state.NumberOfDMESamples >= (Globals.NumDmeRowsPerMinute * 6);
+							form.DrawRingNoise(state.RawRingNoise, state.RmsNoiseThreshold, apply_threshold);
 							form.ShowSpecification(state, path);
 							form.ShowDialog();
 						}
@@ -832,16 +831,16 @@ namespace DmsDiagnostic
 				}
 				else if (Path.GetExtension(dialog.FileName).ToUpper() == ".DMN")
 				{
-					NoiseResultsState state2 = (NoiseResultsState)StateRetriever.GetState(dialog.FileName, typeof(NoiseResultsState));
-					NoiseResultsForm form2 = new NoiseResultsForm();
-					string str5 = Path.ChangeExtension(dialog.FileName, ".dmr");
-					float[,] numArray2 = NoiseAnalysisTest.ReadRingData(str5);
-					form2.setRingData(numArray2);
-					form2.DrawFrequency(state2.NoiseCumulativePoints, state2.CumulativeCount, state2.NoiseLimitPoints, state2.NumberOfDMESamples);
-					bool showContinuousSpecification = state2.NumberOfDMESamples >= (Globals.NumDmeRowsPerMinute * 6);
-					form2.DrawRingNoise(state2.RawRingNoise, state2.RmsNoiseThreshold, showContinuousSpecification);
-					form2.ShowSpecification(state2, dialog.FileName);
-					form2.ShowDialog();
+					NoiseResultsState state = (NoiseResultsState)StateRetriever.GetState(dialog.FileName, typeof(NoiseResultsState));
+					NoiseResultsForm form = new NoiseResultsForm();
+					string ring_data_path = Path.ChangeExtension(dialog.FileName, ".dmr");
+					float[,] ringData = NoiseAnalysisTest.ReadRingData(ring_data_path);
+					form.setRingData(ringData);
+					form.DrawFrequency(state.NoiseCumulativePoints, state.CumulativeCount, state.NoiseLimitPoints, state.NumberOfDMESamples);
+					bool apply_threshold = state.NumberOfDMESamples >= (Globals.NumDmeRowsPerMinute * 6);
+					form.DrawRingNoise(state.RawRingNoise, state.RmsNoiseThreshold, apply_threshold);
+					form.ShowSpecification(state, dialog.FileName);
+					form.ShowDialog();
 				}
 			}
 
@@ -857,12 +856,12 @@ namespace DmsDiagnostic
 			{
 				NoiseResultsState state = (NoiseResultsState)StateRetriever.GetState(dmn_filname, typeof(NoiseResultsState));
 				NoiseResultsForm form = new NoiseResultsForm();
-				string str = Path.ChangeExtension(dmn_filname, ".dmr");
-				float[,] ringData = NoiseAnalysisTest.ReadRingData(str);
+				string ring_data_path = Path.ChangeExtension(dmn_filname, ".dmr");
+				float[,] ringData = NoiseAnalysisTest.ReadRingData(ring_data_path);
 				form.setRingData(ringData);
 				form.DrawFrequency(state.NoiseCumulativePoints, state.CumulativeCount, state.NoiseLimitPoints, state.NumberOfDMESamples);
-				bool fiveMins = state.NumberOfDMESamples >= (Globals.NumDmeRowsPerMinute * 6);
-				form.DrawRingNoise(state.RawRingNoise, state.RmsNoiseThreshold, fiveMins);
+				bool apply_threshold = state.NumberOfDMESamples >= (Globals.NumDmeRowsPerMinute * 6);
+				form.DrawRingNoise(state.RawRingNoise, state.RmsNoiseThreshold, apply_threshold);
 				form.ShowSpecification(state, dmn_filname);
 				form.ShowDialog();
 			}

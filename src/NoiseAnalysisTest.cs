@@ -381,8 +381,8 @@ namespace DmsDiagnostic
                     NoiseResultsForm ndr = new NoiseResultsForm();
                     ndr.setRingData(m_RingData);
                     ndr.DrawFrequency(m_NoiseResults.NoiseCumulativePoints, m_NoiseResults.CumulativeCount, m_NoiseResults.NoiseLimitPoints, m_NoiseResults.NumberOfDMESamples);
-                    bool plotTimeseries = m_NoiseResults.NumberOfDMESamples >= Globals.NumDmeRowsPerMinute * 6;
-                    ndr.DrawRingNoise(m_NoiseResults.RawRingNoise, m_NoiseResults.RmsNoiseThreshold, plotTimeseries);
+                    bool apply_threshold = m_NoiseResults.NumberOfDMESamples >= Globals.NumDmeRowsPerMinute * 6;
+                    ndr.DrawRingNoise(m_NoiseResults.RawRingNoise, m_NoiseResults.RmsNoiseThreshold, apply_threshold);
                     ndr.ShowSpecification(m_NoiseResults, filepath);
                     ndr.ShowDialog();
                 }
