@@ -25,7 +25,7 @@ namespace DmsDiagnostic
             m_NoiseResults.NoiseMedianLength = m_NoiseMedianLength;
             m_NoiseResults.RmsNoiseThreshold = m_RmsNoiseThreshold;
             m_NoiseResults.CumulativeCount = new int[23];
-            m_NoiseResults.RawRingNoise = new float[22];
+            m_NoiseResults.RawRingNoise = new float[NumRings];
             m_NoiseResults.NoiseCumulativePoints = new int[22];
             m_NoiseResults.NoiseLimitPoints = new float[23];
             for (int k = 0; k < 22; k++) m_NoiseResults.NoiseCumulativePoints[k] = m_NoiseCumulativePoints[k];
@@ -52,14 +52,14 @@ namespace DmsDiagnostic
         float[,] m_RingData;
         public ulong getAvailableRAM_MB()
         {
-            Microsoft.VisualBasic.Devices.ComputerInfo MyComputer = new Microsoft.VisualBasic.Devices.ComputerInfo();
-            ulong freeMemInBytes = MyComputer.AvailablePhysicalMemory;
+            Microsoft.VisualBasic.Devices.ComputerInfo computer_info = new Microsoft.VisualBasic.Devices.ComputerInfo();
+            ulong freeMemInBytes = computer_info.AvailablePhysicalMemory;
             return freeMemInBytes / (1024 * 1024);
         }
         private void BackgroundWorker_DoWork(object sender, DoWorkEventArgs e)
         {
             e.Result = false;
-            DmsDiagnosticState ds = (DmsDiagnosticState)StateRetriever.GetState(StateRetriever.SettingsPath, typeof(DmsDiagnosticState));
+            DmsDiagnosticState state = (DmsDiagnosticState)StateRetriever.GetState(StateRetriever.SettingsPath, typeof(DmsDiagnosticState));
             bool is_us_regional_settings = true;
             try
             {
@@ -74,7 +74,7 @@ namespace DmsDiagnostic
                 using (StreamReader sr = new StreamReader(m_NoiseResults.SourceFilepath))
                 {
                     string header_str = sr.ReadLine();
-                    header_bytes = (long)(header_str.Length + 2);
+                    header_bytes = header_str.Length + 2;
                     string datarow_str = null;
                     while (sr.EndOfStream == false)
                     {
@@ -84,7 +84,7 @@ namespace DmsDiagnostic
                         if (num_rows == Globals.NumDmeRowsPerMinute * 15) 
                         {
                             estimated_num_dmesamples = (filesize - header_bytes) * num_rows / row_bytes;
-                            estimated_memory_MB = (estimated_num_dmesamples * sizeof(float) * 22) / (1024 * 1024);
+                            estimated_memory_MB = (estimated_num_dmesamples * sizeof(float) * NumRings) / (1024 * 1024);
                             Globals.postMessage("Estimated number of data rows: " + estimated_num_dmesamples.ToString("#,000"), 2);
                             Globals.postMessage("Estimated memory required: " + estimated_memory_MB.ToString("#,000") + " MB", 2);
                             Globals.postMessage("Memory available: " + available_memory_MB.ToString("#,000") + " MB", 2);
@@ -126,7 +126,7 @@ namespace DmsDiagnostic
                 {
                     ci = new CultureInfo("de-DE");
                 }
-                if (ds.enableNoiseAnalysisTimeRange == true)
+                if (state.enableNoiseAnalysisTimeRange == true)
                 {
                     Globals.postMessage("Test paused pending user entering DME time range", 1);
                     Globals.PopupParams.PopupMessageText = "Please enter DME time range...";
@@ -138,11 +138,11 @@ namespace DmsDiagnostic
                     Globals.PopupParams.NumericValue1 = 0;
                     if (num_rows > estimated_num_dmesamples)
                     {
-                        Globals.PopupParams.NumericValue2 = (int)(num_rows / 10);
+                        Globals.PopupParams.NumericValue2 = (int)(num_rows / Globals.NumDmeRowsPerSecond);
                     }
                     else
                     {
-                        Globals.PopupParams.NumericValue2 = (int)(estimated_num_dmesamples / 10);
+                        Globals.PopupParams.NumericValue2 = (int)(estimated_num_dmesamples / Globals.NumDmeRowsPerSecond);
                     }
                     Globals.PopupParams.PopupShow = true;
                     Globals.PopupMutex.WaitOne();
@@ -155,7 +155,7 @@ namespace DmsDiagnostic
                     m_NoiseResults.StartTime = Globals.PopupParams.NumericValue1;
                     m_NoiseResults.EndTime = Globals.PopupParams.NumericValue2;
                     m_NoiseResults.NumberOfDMESamples =
-                    10 * (m_NoiseResults.EndTime - m_NoiseResults.StartTime) + 1;
+                    Globals.NumDmeRowsPerSecond * (m_NoiseResults.EndTime - m_NoiseResults.StartTime) + 1;
                 }
                 else
                 {
@@ -168,22 +168,22 @@ namespace DmsDiagnostic
                         m_NoiseResults.NumberOfDMESamples = (int)estimated_num_dmesamples;
                     }
                     m_NoiseResults.StartTime = 0;
-                    m_NoiseResults.EndTime = (m_NoiseResults.NumberOfDMESamples - 1) / 10;
+                    m_NoiseResults.EndTime = (m_NoiseResults.NumberOfDMESamples - 1) / Globals.NumDmeRowsPerSecond;
                 }
                 //--------------------------------
                 m_ProgressPercent = 5;
                 if (m_BackgroundWorker.CancellationPending) throw new Exception("Aborting test.");
                 //---------------------------------
                 // Read in all of the data
-                m_RingData = new float[m_NoiseResults.NumberOfDMESamples, 22];
+                m_RingData = new float[m_NoiseResults.NumberOfDMESamples, NumRings];
                 using (StreamReader sr = new StreamReader(m_NoiseResults.SourceFilepath))
                 {
                     sr.ReadLine(); // skip header
                     int row_idx = 0;
                     int col_idx = 0;
                     int line_idx = 0;
-                    int start_line_idx = 10 * m_NoiseResults.StartTime + 1; // line_idx counts data lines from 1
-                    int end_line_idx = 10 * m_NoiseResults.EndTime + 1;
+                    int start_line_idx = Globals.NumDmeRowsPerSecond * m_NoiseResults.StartTime + 1; // line_idx counts data lines from 1
+                    int end_line_idx = Globals.NumDmeRowsPerSecond * m_NoiseResults.EndTime + 1;
                     while (!sr.EndOfStream)
                     {
                         try
@@ -196,14 +196,14 @@ namespace DmsDiagnostic
                                 if (line_idx >= start_line_idx && line_idx <= end_line_idx)
                                 {
                                     col_idx = 0; // a row that failed part way leaves col_idx behind
-                                    for (int i = 5; i < 27; i++)
+                                    for (int i = c_FirstRingIdx; i < c_FirstRingIdx + NumRings; i++)
                                     {
                                         m_RingData[row_idx, col_idx++] = float.Parse(fields[i], ci);
                                     }
                                     ++row_idx;
-                                    if (row_idx == 1 && fields.Length > 65)
+                                    if (row_idx == 1 && fields.Length > DMSSerialNumberIdx)
                                     {
-                                        m_NoiseResults.SerialNumber = fields[65];
+                                        m_NoiseResults.SerialNumber = fields[DMSSerialNumberIdx];
                                     }
                                     if (row_idx >= m_NoiseResults.NumberOfDMESamples)
                                     {
@@ -219,7 +219,7 @@ namespace DmsDiagnostic
                         }
                         catch
                         {
-                            if (ds.ignoreDmeRowErrors) m_NoiseResults.IgnoredRowCount++;
+                            if (state.ignoreDmeRowErrors) m_NoiseResults.IgnoredRowCount++;
                             else { int error_row = row_idx + 1; throw new Exception("Error found on DME file row " + error_row.ToString()); }
                         }
                         if (m_BackgroundWorker.CancellationPending) throw new Exception("Aborting test.");
@@ -235,7 +235,7 @@ namespace DmsDiagnostic
                 }
                 //------------------------------------
                 // Detrend each ring over m_NoiseMedianLength samples
-                for (int ring_idx = 0; ring_idx < 22; ring_idx++)
+                for (int ring_idx = 0; ring_idx < NumRings; ring_idx++)
                 {
                     for (int i = 0; i < m_NoiseResults.NumberOfDMESamples; i++)
                     {
@@ -244,16 +244,16 @@ namespace DmsDiagnostic
                         m_RingData[i, ring_idx] -= median_value;
                         if (i % 10000 == 0)
                         {
-                            m_ProgressPercent = 10 + (90 * (m_NoiseResults.NumberOfDMESamples * ring_idx + i)) / (m_NoiseResults.NumberOfDMESamples * 22);
+                            m_ProgressPercent = 10 + (90 * (m_NoiseResults.NumberOfDMESamples * ring_idx + i)) / (m_NoiseResults.NumberOfDMESamples * NumRings);
                         }
                         if (m_BackgroundWorker.CancellationPending) throw new Exception("Aborting test.");
                     }
-                    m_ProgressPercent = 10 + (90 * (ring_idx + 1)) / 22;
+                    m_ProgressPercent = 10 + (90 * (ring_idx + 1)) / NumRings;
                     Globals.postMessage("Ring " + (ring_idx + 1).ToString() + " completed.", 2);
                 }
                 //-------------------------------------
                 // Calculate the standard deviation, excluding last m_NoiseMedianLength samples for each ring
-                for (int ring_idx = 0; ring_idx < 22; ring_idx++)
+                for (int ring_idx = 0; ring_idx < NumRings; ring_idx++)
                 {
                     float[] ring_data_subset = GetSingleRingData(m_RingData, ring_idx, m_NoiseResults.NumberOfDMESamples - m_NoiseResults.NoiseMedianLength);
                     m_NoiseResults.RawRingNoise[ring_idx] = StandardDeviation(ring_data_subset, m_NoiseResults.NumberOfDMESamples - m_NoiseResults.NoiseMedianLength);
@@ -378,13 +378,13 @@ namespace DmsDiagnostic
                     string ring_data_filepath = Path.ChangeExtension(m_NoiseResults.SourceFilepath, ".dmr");
                     SaveRingData(m_RingData, ring_data_filepath);
                     //----------------------------
-                    NoiseResultsForm ndr = new NoiseResultsForm();
-                    ndr.setRingData(m_RingData);
-                    ndr.DrawFrequency(m_NoiseResults.NoiseCumulativePoints, m_NoiseResults.CumulativeCount, m_NoiseResults.NoiseLimitPoints, m_NoiseResults.NumberOfDMESamples);
+                    NoiseResultsForm results_form = new NoiseResultsForm();
+                    results_form.setRingData(m_RingData);
+                    results_form.DrawFrequency(m_NoiseResults.NoiseCumulativePoints, m_NoiseResults.CumulativeCount, m_NoiseResults.NoiseLimitPoints, m_NoiseResults.NumberOfDMESamples);
                     bool apply_threshold = m_NoiseResults.NumberOfDMESamples >= Globals.NumDmeRowsPerMinute * 6;
-                    ndr.DrawRingNoise(m_NoiseResults.RawRingNoise, m_NoiseResults.RmsNoiseThreshold, apply_threshold);
-                    ndr.ShowSpecification(m_NoiseResults, filepath);
-                    ndr.ShowDialog();
+                    results_form.DrawRingNoise(m_NoiseResults.RawRingNoise, m_NoiseResults.RmsNoiseThreshold, apply_threshold);
+                    results_form.ShowSpecification(m_NoiseResults, filepath);
+                    results_form.ShowDialog();
                 }
                 else
                 {
@@ -429,15 +429,15 @@ namespace DmsDiagnostic
             double stdev = 0;
             for (i = 0; i < nsamples; i++)
             {
-                double diff = ((double)single_ring_data[i] - mean);
+                double diff = (single_ring_data[i] - mean);
                 stdev += diff * diff;
             }
             double standarddev = System.Math.Sqrt(stdev / single_ring_data.Length);
             return (float)standarddev;
         }
-        float[] GetRingData0(float[,] ring_data, int ring_idx, int mid_row, int number_of_samples_required)
+        float[] GetCentredRingData(float[,] ring_data, int ring_idx, int mid_row, int number_of_samples_required)
         {
-            int number_of_rows = ring_data.Length / 22;
+            int number_of_rows = ring_data.Length / NumRings;
             if (number_of_samples_required < 3)
             {
                 number_of_samples_required = 3; // min number of samples used
@@ -503,7 +503,7 @@ namespace DmsDiagnostic
         }
         float[] GetRingData(float[,] ring_data, int ring_idx, int start_row_idx, int number_of_samples_required)
         {
-            int number_of_rows = ring_data.Length / 22;
+            int number_of_rows = ring_data.Length / NumRings;
             if (number_of_samples_required < 3)
             {
                 number_of_samples_required = 3; // min number of samples used
@@ -541,7 +541,7 @@ namespace DmsDiagnostic
             //get the median  
             int size = sortedList.Length;
             int mid = size / 2;
-            float median = (size % 2 != 0) ? (float)sortedList[mid] : ((float)sortedList[mid] + (float)sortedList[mid - 1]) / 2;
+            float median = (size % 2 != 0) ? sortedList[mid] : (sortedList[mid] + sortedList[mid - 1]) / 2;
             return median;
         }
         float[] GetSingleRingData(float[,] ring_data, int ring_idx, long num_rows)
@@ -555,8 +555,8 @@ namespace DmsDiagnostic
         }
         float[] GetRingSamples(float[,] ring_data, int sample_idx)
         {
-            float[] sample_array = new float[22];
-            for (int i = 0; i < 22; i++)
+            float[] sample_array = new float[NumRings];
+            for (int i = 0; i < NumRings; i++)
             {
                 sample_array[i] = ring_data[sample_idx, i];
             }
