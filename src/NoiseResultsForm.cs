@@ -66,7 +66,7 @@ namespace DmsDiagnostic
             m_RingData = ring_data;
             // The View rings / View events toolbar only makes sense when per-sample ring data
             // exists, so it is shown only for non-null data.
-            toolStrip2.Visible = (ring_data == null) ? false : true;
+            toolStrip2.Visible = ring_data != null;
         }
 
         public void ShowSpecification(NoiseResultsState state, string dmn_filepath)
@@ -96,8 +96,8 @@ namespace DmsDiagnostic
             this.lvTestSpec.Items.Add("Number of samples");
 
 
-            // 10 samples a second; the hours run on past a day
-            TimeSpan time = TimeSpan.FromSeconds(state.NumberOfDMESamples / 10);
+            // the hours run on past a day
+            TimeSpan time = TimeSpan.FromSeconds(state.NumberOfDMESamples / Globals.NumDmeRowsPerSecond);
             string s = " (" + ((int)time.TotalHours).ToString("00") + time.ToString(@"\:mm\:ss") + ")";
 
 
@@ -163,16 +163,16 @@ namespace DmsDiagnostic
              bp.XAxis.Title.Text = "Ring number";
             // find the highest value
             float max_value = 0;
-            bool all_values_lt_4 = false;
+            bool any_value_gt_4 = false;
 
-            int rings = 22;
+            int rings = Test.NumRings;
             double[] y = new double[rings];
             double[] x = new double[rings];
             double[] z = new double[rings];
 
             // Exactly 22 rings are plotted, so y_array must hold at least 22 values. Ring i is
             // placed at x = i, and the ordinal axis set below shows the rings as 1 to 22.
-            for (int i = 0; i < 22; i++)
+            for (int i = 0; i < rings; i++)
             {
                 x[i] = i;
                 y[i] = y_array[i];
@@ -183,7 +183,7 @@ namespace DmsDiagnostic
                 // from the fixed 0 to 4 scale to one computed from the largest value.
                 if (y[i] > 4.0)
                 {
-                    all_values_lt_4 = true;
+                    any_value_gt_4 = true;
                 }
 
                 // Z marks each point for colouring. It is 0 below the threshold and 1 at or above
@@ -249,7 +249,7 @@ namespace DmsDiagnostic
             bp.YAxis.MinorTic.IsOutside = false;
             bp.YAxis.MinorTic.IsAllTics = false;
             // yaxis specified values
-            if (all_values_lt_4)
+            if (any_value_gt_4)
             {
                 // Ten steps are sized from the largest ring value. For a maximum of 37,
                 // CalcStepSize(37, 10) returns 5, so the axis runs from 0 to 50 in steps of 5.
@@ -326,7 +326,7 @@ namespace DmsDiagnostic
                 // The count in each range is divided by the sample count to give events per
                 // sample. Because the division is in floating point, a sample count of zero gives
                 // infinity or NaN rather than an exception.
-                float val = (float)(y_array[item_cnt]) / (float)(num_dme_samples);
+                float val = (float)y_array[item_cnt] / num_dme_samples;
                 lvResults.Items[item_cnt].SubItems.Add(val.ToString());
                 // A negative limit means the range has no limit, so the row stays black. Otherwise
                 // the row turns red only when the frequency is strictly above the limit; a value
@@ -379,8 +379,8 @@ namespace DmsDiagnostic
 
             for (int i = 0; i < 23; i++)
             {
-                x[i] = (double)i;
-                y[i] = (double)(y_array[i]) / (double)(num_dme_samples);
+                x[i] = i;
+                y[i] = (double)y_array[i] / num_dme_samples;
             }
 
             // add curve for bar graph
@@ -551,7 +551,7 @@ namespace DmsDiagnostic
             }
             // Only hits on a line curve with an index from 0 to 21 count. Clicks on titles, axes
             // or empty space leave the selection unchanged.
-            if (((select_item != null) && (select_item.GetType() == typeof(LineItem))) && ((idx >= 0) && (idx < 22)))
+            if (((select_item != null) && (select_item.GetType() == typeof(LineItem))) && ((idx >= 0) && (idx < Test.NumRings)))
             {
                  // Each click toggles the ring. A selected ring is removed and its point set to Z
                  // = 0 (blue); an unselected ring is added and set to Z = 2 (black). Either way,
@@ -643,7 +643,7 @@ namespace DmsDiagnostic
             for (int i = 0; i < num_samples; i++)
             {
                 // Each sample is placed 0.1 s after the previous one, so sample 25 plots at 2.5 s.
-                double x = ((double)(i) * 0.1);
+                double x = i * 0.1;
                 for (int j = 0; j < ring_data_index_list.Count; j++)
                 {
                     // find the ring data, from the ring data index list
